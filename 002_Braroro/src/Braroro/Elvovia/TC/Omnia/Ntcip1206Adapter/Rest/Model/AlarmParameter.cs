@@ -1,0 +1,23 @@
+using System;
+
+namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Rest.Model
+{
+    /// <summary>
+    /// Alarm parameter
+    /// </summary>
+    public class AlarmParameter
+    {
+        /// <summary>
+        /// Name of parameter
+        /// </summary>
+        public string Parameter { get; set; }
+        /// <summary>
+        /// Value of parameter
+        /// </summary>
+        public string Value { get; set; }
+        /// <summary>
+        /// Progress id
+        /// </summary>
+        public int ProgressId { get; set; }
+    }
+}
