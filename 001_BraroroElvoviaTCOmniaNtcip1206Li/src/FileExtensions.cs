@@ -103,6 +103,38 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             return iBins;
         }
 
+        /// <summary>
+        /// Decodes numRecords records, each holding the parameters in the given order. Never
+        /// throws: a failure returns false with the exception.
+        /// </summary>
+        public static bool TryDecodeData(this byte[] raw, int numRecords, string[] parameterIds,
+            out List<Dictionary<string, object>> records, out Exception exception)
+        {
+            records = new List<Dictionary<string, object>>();
+            try
+            {
+                var helper = new BinaryHelper(raw);
+                var definitions = Definitions(parameterIds);
+                for (var i = 0; i < numRecords; i++)
+                {
+                    var record = new Dictionary<string, object>();
+                    foreach (var definition in definitions)
+                    {
+                        record[definition.Id] = helper.ReadParam(definition);
+                    }
+                    records.Add(record);
+                }
+
+                exception = null;
+                return true;
+            }
+            catch (Exception e)
+            {
+                exception = e;
+                return false;
+            }
+        }
+
         private static object ReadParam(this BinaryHelper helper, ParamDefinition param)
         {
             try

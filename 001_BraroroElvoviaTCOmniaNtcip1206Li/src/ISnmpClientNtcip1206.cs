@@ -20,7 +20,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
         /// <summary>
         /// Reads only the named properties for the given number of rows.
         /// </summary>
-        List<T> GetTable<T>(int numRows, string[] propertiesToGet) where T : BaseTable;
+        List<T> GetTable<T>(int numRows, params string[] propertiesToGet) where T : BaseTable;
 
         /// <summary>
         /// Nullable result lets the caller tell a completed set from one with no outcome.

@@ -32,6 +32,18 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                 return false;
             }
         }
+        /// <summary>
+        /// The distinct array numbers of the logical IO array map, ascending. False with the
+        /// exception when the table cannot be read or is empty.
+        /// </summary>
+        public static bool TryGetIndexes(this ISnmpClientNtcip1206 client, out int[] indexes, out Exception exception)
+        {
+            indexes = client.TryGetTable(out List<DcmLogicalIOArrayMapTable> table, out exception)
+                ? table.Select(t => t.dcmIOAMArrNum).Distinct().OrderBy(n => n).ToArray()
+                : null;
+            return indexes != null;
+        }
+
         public static List<DcmPvrStudyConfigTable> GetStudyParameters(this ISnmpClientNtcip1206 client)
         {
             return client.GetTable<DcmPvrStudyConfigTable>(1000, "dcmPSCStudtNum", "dcmPvrParam");

@@ -282,7 +282,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
         /// <param name="numRows">The number of rows to get</param>
         /// <param name="propertiesToGet">The properties to get in that table</param>
         /// <returns></returns>
-        public List<T> GetTable<T>(int numRows, string[] propertiesToGet) where T : BaseTable
+        public List<T> GetTable<T>(int numRows, params string[] propertiesToGet) where T : BaseTable
         {
             // Same forward column walk as GetTableLastRows. It stops early at the end of a column
             // or when a read fails.
