@@ -106,7 +106,3 @@ namespace Braroro.Elvovia.TC.Libs.Abstractions.BinaryConversion
         public DateTime ReadUnixDateTime() => DateTime.UnixEpoch.AddSeconds((uint)ReadInt());
     }
 }
-
-namespace Braroro.Elvovia.TC.Libs.Abstractions.MemoryStorage { }
-
-namespace Braroro.Elvovia.TC.Libs.Abstractions.DataPersistence.Configuration { }

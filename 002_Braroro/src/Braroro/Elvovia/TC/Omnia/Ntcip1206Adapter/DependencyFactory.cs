@@ -68,6 +68,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter
                                                                     e => e.TotalVehiclesCount,
                                                                     e => e.StudyType,
                                                                     e => e.ClassificationEnabled,
+                                                                    e => e.ControllerTime,
                                                                     e => e.IsProcess);
                                               // Keyed by unit and alarm type, so at most one alarm
                                               // row is kept per unit and type, and a newer one for

@@ -1,6 +1,5 @@
-using OmniaServer.DataLayer.V4.Alarms;
-using OmniaServer.DataLayer.V4.Status;
 using Braroro.Elvovia.TC.Libs.DataModels;
+using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Rest.Model;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -1,4 +1,3 @@
-using OmniaServer.DataLayer.V4.Alarms;
 using Braroro.Elvovia.TC.Libs.Abstractions.DataPersistence;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting;
@@ -14,6 +13,7 @@ using System.Threading.Tasks;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.DataModel;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Logic;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Rest;
+using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Rest.Model;
 
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks {
     public class AlarmTask : HostedServiceBase {

@@ -10,6 +10,7 @@ using Braroro.Elvovia.TC.Libs.PubSub;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Config;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Logic;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache;
+using Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp;
 using System;
 using System.Linq;
 using System.Threading;

@@ -62,7 +62,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 // Units are processed concurrently, so Process and everything it calls on shared
                 // members must tolerate parallel use; Process catches its own exceptions so one
                 // unit cannot abort the others.
-                Parallel.ForEach(units, asset => Process(asset.Du, asset.DmcConnection, asset.Detectors));
+                Parallel.ForEach(units, asset => Process(asset.detectionUnit, asset.clientConfiguration, asset.detectors));
             }
         }
 

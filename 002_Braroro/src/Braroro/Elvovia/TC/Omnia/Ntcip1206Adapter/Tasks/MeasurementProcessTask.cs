@@ -95,7 +95,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 this.Process(binnedMeasurements, dus, endPeriod, this.ProcessBinnedMeasures);
             }
 
-            var pvrMeasures = measures.Where(m => m.StudyType == StudyType.PlateVehicleRecord).ToArray();
+            var pvrMeasures = measures.Where(m => m.StudyType == StudyType.Pvr).ToArray();
 
             if (!pvrMeasures.Any())
             {

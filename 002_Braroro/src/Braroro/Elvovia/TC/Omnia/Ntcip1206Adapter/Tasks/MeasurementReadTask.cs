@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using OmniaServer.DataLayer;
 using Braroro.Elvovia.Libs.DependencyInjection;
 using Braroro.Elvovia.Libs.Net.Ftp;
 using Braroro.Elvovia.TC.Libs.Abstractions;
@@ -21,6 +20,7 @@ using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Config;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.DataModel;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Logic;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache;
+using BinFiltersConfiguration = Ntcip1206Adapter.Data.Model.BinFiltersConfiguration;
 
 namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 {
@@ -162,9 +162,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 {
                     switch (type)
                     {
-                        case StudyType.BinnedStudy:
+                        case StudyType.Binned:
                             return GetBinnedMeasures;
-                        case StudyType.PvrStudy:
+                        case StudyType.Pvr:
                             return GetPvrMeasures;
                         default:
                             return null;
@@ -224,8 +224,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             // changes are not picked up until restart.
             var binsFilters = binsFilterConfigurations.GetOrAdd(dmcConnection.Host, h => snmpClient.GetBinsFilterConfigurations().Select(a => new BinFiltersConfiguration
             {
-                DcmIOAMArrNum = a.Item1,
-                DcmVehicleLength = a.Item2,
+                dcmIOAMArrNum = a.Item1,
+                dcmVehicleLength = a.Item2,
             }).ToList());
 
             if (!binsFilters.Any())
@@ -236,9 +236,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
             // Every filter already has a study number, so the cached result can be returned
             // without reading DcmBinSCTable.
-            if (binsFilters.All(c => c.StudyNum != 0))
+            if (binsFilters.All(c => c.studyNum != 0))
             {
-                return binsFilters.Select(c => c.StudyNum).ToArray();
+                return binsFilters.Select(c => c.studyNum).ToArray();
             }
 
             var studySelected = new int[binsFilters.Count];
@@ -252,9 +252,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                     // A study is a candidate only when its bin row count equals the number of
                     // array filters plus length filters wanted; any filter number missing from
                     // that study then rejects it.
-                    if (dcmBinTable.Where(s => s.dcmBSCStudyNum == studyNum).Count() != x.DcmIOAMArrNum.Length + x.DcmVehicleLength.Length) continue;
+                    if (dcmBinTable.Where(s => s.dcmBSCStudyNum == studyNum).Count() != x.dcmIOAMArrNum.Length + x.dcmVehicleLength.Length) continue;
                     var exists = false;
-                    foreach (var arrayNumFilter in x.DcmIOAMArrNum)
+                    foreach (var arrayNumFilter in x.dcmIOAMArrNum)
                     {
                         if (!dcmBinTable.Any(s => s.dcmBSCFilterNum == arrayNumFilter &&
                                                  s.dcmBSCStudyNum == studyNum)) exists = true;
@@ -262,7 +262,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
                     if (exists) continue;
 
-                    foreach (var dcmVehicleLengthFilter in x.DcmVehicleLength)
+                    foreach (var dcmVehicleLengthFilter in x.dcmVehicleLength)
                     {
                         if (!dcmBinTable.Any(s => s.dcmBSCFilterNum == dcmVehicleLengthFilter &&
                                                  s.dcmBSCStudyNum == studyNum))
@@ -273,19 +273,19 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
                     // The match is written back into the cached filter object, so later calls for
                     // this host skip the table scan through the all-nonzero check above.
-                    x.StudyNum = studyNum;
+                    x.studyNum = studyNum;
                     break;
                 }
 
                 // One unmatched filter set fails the whole host for this call; no partial list is
                 // returned.
-                if (x.StudyNum == 0)
+                if (x.studyNum == 0)
                 {
                     Logger.Warn(logPreamble + "Desired study not found in table DcmBinSCTable");
                     return null;
                 }
 
-                studySelected[i++] = x.StudyNum;
+                studySelected[i++] = x.studyNum;
             }
 
             return studySelected;
@@ -305,7 +305,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             // The host entry exists here because the call above has already filled the cache for
             // it.
             var binFiltersConfiguration = binsFilterConfigurations[dmcConnection.Host]
-                .FirstOrDefault(d => d.StudyNum == row.StudyNum);
+                .FirstOrDefault(d => d.studyNum == row.StudyNum);
 
             if (binFiltersConfiguration == null)
             {
@@ -318,24 +318,27 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             // Column count is arrays times length classes, with no classes counted as one column.
             // For 3 arrays and 2 lengths this gives 6 columns; for 3 arrays and no lengths it
             // gives 3.
-            var col = binFiltersConfiguration.DcmIOAMArrNum.Length * (binFiltersConfiguration.DcmVehicleLength.Length == 0 ? 1 : binFiltersConfiguration.DcmVehicleLength.Length);
+            var col = binFiltersConfiguration.dcmIOAMArrNum.Length * (binFiltersConfiguration.dcmVehicleLength.Length == 0 ? 1 : binFiltersConfiguration.dcmVehicleLength.Length);
             var binnedDataDecoding = row.Raw.GetBinnedDataDecoding(col);
 
             var dtos = new List<MeasurementDto>();
-            for (int arrayNum = 1; arrayNum <= binFiltersConfiguration.DcmIOAMArrNum.Length; arrayNum++)
+            for (int arrayNum = 1; arrayNum <= binFiltersConfiguration.dcmIOAMArrNum.Length; arrayNum++)
             {
+                // ArrayNum is stored zero-based, as the process task reads it: array 1 is stored
+                // as 0 and reaches detector "<unit>-1".
                 var dto = new MeasurementDto
                 {
-                    ArrayNum = arrayNum,
-                    ClassificationEnabled = binFiltersConfiguration.DcmVehicleLength.Length != 0
+                    ArrayNum = arrayNum - 1,
+                    ClassificationEnabled = binFiltersConfiguration.dcmVehicleLength.Length != 0
                 };
 
-                for (int vehicleLength = 1; vehicleLength <= binFiltersConfiguration.DcmVehicleLength.Length; vehicleLength++)
+                for (int vehicleLength = 1; vehicleLength <= binFiltersConfiguration.dcmVehicleLength.Length; vehicleLength++)
                 {
                     // With classification the decoded row is laid out array-major within each
                     // length class: index = arrayNum - 1 + arrayCount * (vehicleLength - 1). With
-                    // 3 arrays and 2 lengths, array 2 in class 2 reads index 1 + 3 * 1 = 4.
-                    dto.SetClassValue(vehicleLength, binnedDataDecoding[arrayNum - 1 + binFiltersConfiguration.DcmIOAMArrNum.Length * (vehicleLength - 1)]);
+                    // 3 arrays and 2 lengths, array 2 in class 2 reads index 1 + 3 * 1 = 4. Class
+                    // indexes are zero-based, so length class 1 lands in Class1Count.
+                    dto.SetClassValue(vehicleLength - 1, binnedDataDecoding[arrayNum - 1 + binFiltersConfiguration.dcmIOAMArrNum.Length * (vehicleLength - 1)]);
                 }
 
                 if (!dto.ClassificationEnabled)

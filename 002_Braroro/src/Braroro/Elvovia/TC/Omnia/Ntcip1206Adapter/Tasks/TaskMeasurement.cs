@@ -572,7 +572,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                         Logger.Info($"[Timer {timerIndex}] Detection Unit {item.Key} not loaded in cache - skipping...");
                         continue;
                     }
-                    var filePaths = GetFilesToBeDownloaded(detectionUnit);
+                    var filePaths = detectionUnit.GetFilesToBeDownloaded();
                     if (filePaths == null || !filePaths.Any())
                     {
                         Logger.Info($"[Timer {timerIndex}] No files found to be downloaded");
@@ -738,44 +738,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                     detectionUnitToDownloadedPath[duUid].RemoveLast();
                 }
             }
-        }
-
-        private List<string> GetFilesToBeDownloaded(Asset detectionUnit)
-        {
-            var filePaths = new List<string>();
-
-            var filePath = GetFilePathParameter(detectionUnit);
-            var aggregationPeriod = GetAggregationPeriodParameter(detectionUnit);
-            if (aggregationPeriod == default || filePath == null)
-            {
-                Logger.Info($"Needed params not found in detection unit guid {detectionUnit.Uid}");
-                return null;
-            }
-
-            #region Find date format
-            // The path parameter must contain a "{date:FORMAT}" token. The first "}" in the path
-            // ends it, and FORMAT is applied to each candidate time.
-            var dateMatch = Regex.Match(filePath, "{date:");
-            var dateMatch2 = Regex.Match(filePath, "}");
-            var fullDateString = filePath.Substring(dateMatch.Index, dateMatch2.Index + 1 - dateMatch.Index);
-            var filePathDateFormat = filePath.Substring(dateMatch.Index + ("{date:").Length, dateMatch2.Index - (dateMatch.Index + ("{date:").Length));
-            DateTime cicle0 = default;
-            var now = Clock.Now;
-            // Rounds the local time to the aggregation period in minutes, then steps back one
-            // period, so the newest candidate is the last completed file.
-            now = now.ToLocalTime().RoundToPeriod(aggregationPeriod * 60);
-            cicle0 = now.AddMinutes(-aggregationPeriod);
-            #endregion
-
-            // Builds three candidate paths, newest first, each one aggregation period earlier.
-            // Example: a 15-minute period at 10:00 gives 09:45, 09:30 and 09:15.
-            for (int i = 0; i < 3; i++)
-            {
-                filePaths.Add(filePath.Replace(fullDateString, cicle0.ToString(filePathDateFormat)));
-                cicle0 = cicle0.AddMinutes(-aggregationPeriod);
-            }
-
-            return filePaths;
         }
 
         private byte[] DownloadFile(int clientIndex, FtpConnection connectionParameter, string filePath)
@@ -1073,26 +1035,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 }
             }
             #endregion
-        }
-
-        private string GetFilePathParameter(Asset asset)
-        {
-            if (asset.GetParameterValue<AssetParameter, string>("NTCIP1206_FilePath") == default)
-            {
-                return null;
-            }
-
-            return asset.GetParameterValue<AssetParameter, string>("NTCIP1206_FilePath");
-        }
-
-        private int GetAggregationPeriodParameter(Asset asset)
-        {
-            if (asset.GetParameterValue<AssetParameter, string>("NTCIP1206_AggregationPeriod") == default)
-            {
-                return default;
-            }
-
-            return int.Parse(asset.GetParameterValue<AssetParameter, string>("NTCIP1206_AggregationPeriod"));
         }
 
         private bool GetStudyTimeInUTCParameter(Asset asset)

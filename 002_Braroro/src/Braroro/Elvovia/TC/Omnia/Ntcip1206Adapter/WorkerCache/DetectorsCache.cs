@@ -179,7 +179,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
         /// - Array of associated detectors for detection unit
         /// </summary>
         /// <returns></returns>
-        public (Asset DetectionUnit, FtpConnection FtpConnection, SnmpClientConfiguration SnmpResp, Asset[] Detectors)[] GetNtcip1204DetectionUnitsMapping()
+        public (Asset detectionUnit, FtpConnection ftpConnection, SnmpClientConfiguration clientConfiguration, Asset[] detectors)[] GetNtcip1204DetectionUnitsMapping()
         {
             lock (lockObj)
             {

@@ -22,7 +22,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
         Asset GetDetectorUnit(string ipAddress);
 
         //get N4204 detection units mapping
-        (Asset, FtpConnection, SnmpClientConfiguration, Asset[])[] GetNtcip1204DetectionUnitsMapping();
+        (Asset detectionUnit, FtpConnection ftpConnection, SnmpClientConfiguration clientConfiguration, Asset[] detectors)[] GetNtcip1204DetectionUnitsMapping();
 
         List<Asset> GetAllAssets();
 

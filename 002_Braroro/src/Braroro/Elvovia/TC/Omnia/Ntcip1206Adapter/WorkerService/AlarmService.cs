@@ -10,7 +10,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerService
     {
         private readonly object locker = new object();
         private readonly Dictionary<string, List<OperationalAlarm>> activeOperationalAlarms = new Dictionary<string, List<OperationalAlarm>>(); 
-        private readonly Dictionary<string, Dictionary<AlarmType, Data.Model.Alarm>> activeFaultAlarms = new Dictionary<string, Dictionary<AlarmType, Data.Model.Alarm>>();
+        private readonly Dictionary<string, Dictionary<AlarmType, Alarm>> activeFaultAlarms = new Dictionary<string, Dictionary<AlarmType, Alarm>>();
         /// <summary>
         /// One vehicle can raise up to three alarms: bit 2 of the status flag, bit 9, and any
         /// positive axle weight violation code. For example, a flag of 516 (bits 2 and 9) with
@@ -70,8 +70,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerService
         /// </summary>
         public void SetAlarm(string detectionUnitUid, AlarmType alarmType, string[] involvedIODescription)
         {
-            if (!activeFaultAlarms.ContainsKey(detectionUnitUid)) { activeFaultAlarms.Add(detectionUnitUid, new Dictionary<AlarmType, Data.Model.Alarm>()); }
-            if (!activeFaultAlarms[detectionUnitUid].ContainsKey(alarmType)) { activeFaultAlarms[detectionUnitUid][alarmType] = new Data.Model.Alarm(); }
+            if (!activeFaultAlarms.ContainsKey(detectionUnitUid)) { activeFaultAlarms.Add(detectionUnitUid, new Dictionary<AlarmType, Alarm>()); }
+            if (!activeFaultAlarms[detectionUnitUid].ContainsKey(alarmType)) { activeFaultAlarms[detectionUnitUid][alarmType] = new Alarm(); }
 
             activeFaultAlarms[detectionUnitUid][alarmType].Timestamp = Clock.Now;
             activeFaultAlarms[detectionUnitUid][alarmType].InvolvedIO = involvedIODescription;
@@ -83,7 +83,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerService
         /// </summary>
         public void CloseAlarm(string detectionUnitUid, AlarmType alarmType)
         {
-            if (!activeFaultAlarms.ContainsKey(detectionUnitUid)) { activeFaultAlarms.Add(detectionUnitUid, new Dictionary<AlarmType, Data.Model.Alarm>()); }
+            if (!activeFaultAlarms.ContainsKey(detectionUnitUid)) { activeFaultAlarms.Add(detectionUnitUid, new Dictionary<AlarmType, Alarm>()); }
 
             if (activeFaultAlarms[detectionUnitUid].ContainsKey(alarmType))
             {
@@ -95,9 +95,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerService
         /// Returns the live inner dictionary, so later Set or Close calls change what the caller
         /// holds. An unknown unit gets a fresh empty dictionary that is not stored.
         /// </summary>
-        public Dictionary<AlarmType, Data.Model.Alarm> GetAlarms(string detectionUnitUid)
+        public Dictionary<AlarmType, Alarm> GetAlarms(string detectionUnitUid)
         {
-            if (!activeFaultAlarms.ContainsKey(detectionUnitUid)) { return new Dictionary<AlarmType, Data.Model.Alarm>(); }
+            if (!activeFaultAlarms.ContainsKey(detectionUnitUid)) { return new Dictionary<AlarmType, Alarm>(); }
 
             return activeFaultAlarms[detectionUnitUid];
         }

@@ -7,6 +7,16 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Rest.Model
     /// </summary>
     public class AlarmParameter
     {
+        public AlarmParameter()
+        {
+        }
+
+        public AlarmParameter(string parameter, string value)
+        {
+            Parameter = parameter;
+            Value = value;
+        }
+
         /// <summary>
         /// Name of parameter
         /// </summary>
