@@ -21,8 +21,8 @@ namespace Ntcip1206.Tests
         {
             var rows = client.GetTable<DcmLogicalIOArrayMapTable>();
 
-            Assert.Equal(new[] { "1.1", "2.1", "3.1" }, rows.Select(r => r.Key));
-            Assert.Equal(new[] { 1, 2, 3 }, rows.Select(r => r.dcmIOAMIONum));
+            Assert.Equal(new[] { "1.1", "2.1", "3.1", "5.1", "5.2" }, rows.Select(r => r.Key));
+            Assert.Equal(new[] { 1, 2, 3, 2, 3 }, rows.Select(r => r.dcmIOAMIONum));
         }
 
         [Fact]
@@ -33,13 +33,13 @@ namespace Ntcip1206.Tests
         }
 
         [Fact]
-        public void GetNumArraysIsTheHighestArrayNumber() => Assert.Equal(3, client.GetNumArrays());
+        public void GetNumArraysIsTheHighestArrayNumber() => Assert.Equal(5, client.GetNumArrays());
 
         [Fact]
         public void TryGetIndexesGivesTheArrayNumbersOrFailsWithoutAnAnswer()
         {
             Assert.True(client.TryGetIndexes(out var indexes, out var exception));
-            Assert.Equal(new[] { 1, 2, 3 }, indexes);
+            Assert.Equal(new[] { 1, 2, 3, 5 }, indexes);
             Assert.Null(exception);
 
             var silent = new SnmpClientNtcip1206(new SnmpClientConfiguration { Host = "127.0.0.1", Port = Device.FreePort(SocketType.Dgram), Community = "public" });
