@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Formats.Asn1;
 using System.Net;
 using System.Net.Sockets;
-using System.Numerics;
 using System.Text;
 using Braroro.Elvovia.TC.Libs.Abstractions.SnmpClient;
 using SnmpSharpNet;
