@@ -109,47 +109,47 @@ namespace Braroro.Elvovia.Libs.DataPersistence.SQLite
 
         public void AddRange(IEnumerable<T> items)
         {
-            foreach (var item in items)
-            {
-                var columns = AutoKey && (int)keys[0].GetValue(item) == 0 ? properties : Columns.ToList();
-                var id = Execute($"INSERT OR REPLACE INTO {Table} ({string.Join(", ", columns.Select(c => c.Name))}) VALUES ({string.Join(", ", columns.Select(c => "$" + c.Name))})",
-                                 item, columns);
-                if (columns == properties) keys[0].SetValue(item, (int)id);
-            }
+            var all = items.ToList();
+            var generated = all.Where(i => AutoKey && (int)keys[0].GetValue(i) == 0).ToList();
+            Execute(Insert(properties) + "; SELECT last_insert_rowid()", generated, properties, (item, id) => keys[0].SetValue(item, (int)(long)id));
+            Execute(Insert(Columns), all.Except(generated), Columns);
         }
 
         public void Update(IEnumerable<T> items)
-        {
-            foreach (var item in items)
-            {
-                Execute($"UPDATE {Table} SET {string.Join(", ", properties.Select(c => $"{c.Name} = ${c.Name}"))} WHERE {KeyFilter}", item, Columns);
-            }
-        }
+            => Execute($"UPDATE {Table} SET {string.Join(", ", properties.Select(c => $"{c.Name} = ${c.Name}"))} WHERE {KeyFilter}", items, Columns);
 
         public T[] Delete(Func<T, bool> predicate)
         {
             lock (locker)
             {
                 var deleted = GetAll(predicate);
-                foreach (var item in deleted) Execute($"DELETE FROM {Table} WHERE {KeyFilter}", item, keys);
+                Execute($"DELETE FROM {Table} WHERE {KeyFilter}", deleted, keys);
                 return deleted;
             }
         }
 
         private string KeyFilter => string.Join(" AND ", keys.Select(k => $"{k.Name} IS ${k.Name}"));
 
-        private long Execute(string sql, T item, IEnumerable<PropertyInfo> parameters)
+        private string Insert(IEnumerable<PropertyInfo> columns)
+            => $"INSERT OR REPLACE INTO {Table} ({string.Join(", ", columns.Select(c => c.Name))}) VALUES ({string.Join(", ", columns.Select(c => "$" + c.Name))})";
+
+        /// <summary>Runs the statement once per item in one transaction; result, when given, gets each item's scalar.</summary>
+        private void Execute(string sql, IEnumerable<T> items, IEnumerable<PropertyInfo> parameters, Action<T, object> result = null)
         {
             lock (locker)
             {
                 using var connection = Open();
-                using var command = connection.CreateCommand();
-                command.CommandText = sql;
-                foreach (var p in parameters) command.Parameters.AddWithValue("$" + p.Name, ToDb(p.GetValue(item)));
-                command.ExecuteNonQuery();
-                command.CommandText = "SELECT last_insert_rowid()";
-                command.Parameters.Clear();
-                return (long)command.ExecuteScalar();
+                using var transaction = connection.BeginTransaction();
+                foreach (var item in items)
+                {
+                    using var command = connection.CreateCommand();
+                    command.Transaction = transaction;
+                    command.CommandText = sql;
+                    foreach (var p in parameters) command.Parameters.AddWithValue("$" + p.Name, ToDb(p.GetValue(item)));
+                    var value = command.ExecuteScalar();
+                    result?.Invoke(item, value);
+                }
+                transaction.Commit();
             }
         }
 
