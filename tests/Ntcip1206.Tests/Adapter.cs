@@ -109,6 +109,7 @@ namespace Ntcip1206.Tests
         {
             host.Dispose();
             if (!central.HasExited) central.Kill(true);
+            Directory.Delete(Folder, true);
         }
     }
 }

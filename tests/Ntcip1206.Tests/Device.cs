@@ -20,10 +20,11 @@ namespace Ntcip1206.Tests
     {
         private readonly Process snmp;
         private readonly Process ftp;
+        private readonly string data;
 
         public Device()
         {
-            var data = Directory.CreateTempSubdirectory("device").FullName;
+            data = Directory.CreateTempSubdirectory("device").FullName;
             FtpRoot = Directory.CreateDirectory(Path.Combine(data, "ftp")).FullName;
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Device", "public.snmprec"), Path.Combine(data, "public.snmprec"));
             Process.Start("chmod", $"-R a+rwx {data}").WaitForExit();
@@ -66,7 +67,12 @@ namespace Ntcip1206.Tests
 
         public void Dispose()
         {
-            foreach (var process in new[] { snmp, ftp }.Where(p => !p.HasExited)) process.Kill(true);
+            foreach (var process in new[] { snmp, ftp }.Where(p => !p.HasExited))
+            {
+                process.Kill(true);
+                process.WaitForExit();
+            }
+            Directory.Delete(data, true);
         }
     }
 }

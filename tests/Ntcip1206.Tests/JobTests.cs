@@ -104,7 +104,8 @@ namespace Ntcip1206.Tests
         {
             using var adapter = new Adapter(device, new[] { Adapter.Detector("DU1-1") }, null, "--TaskMeasurementProcess:NotAggregatedData=true");
             var rows = adapter.Repository<MeasurementDto>();
-            rows.AddRange(new[] { Row("P1", 0, 1000, 100), Row("P2", 1, 2000, 300), Row("LATER", 0, 1000, 100, endHours: 1) });
+            var sent = new[] { Row("P1", 0, 1000, 100), Row("P2", 1, 2000, 300) };
+            rows.AddRange(sent.Append(Row("LATER", 0, 1000, 100, endHours: 1)));
 
             adapter.Tick<MeasurementProcessTask>();
 
@@ -113,7 +114,7 @@ namespace Ntcip1206.Tests
                 var items = adapter.Messages(topic).Single()["Items"];
                 Assert.Equal(new[] { "P1", "P2" }, items.Select(m => (string)Samples(m).Single()["Value"]));
                 Assert.All(items, m => Assert.Equal((int)SampleType.VehicleTag, (int)Samples(m)[0]["Type"]["Type"]));
-                Assert.All(items, m => Assert.Equal(DateTime.UtcNow.AddHours(-2).Date, ((DateTime)Samples(m)[0]["SampleTime"]).Date));
+                Assert.Equal(sent.Select(r => r.ControllerTime), items.Select(m => (DateTime)Samples(m)[0]["SampleTime"]));
             }
             Assert.Equal(new[] { "LATER" }, rows.GetAll(r => !r.IsProcess).Select(r => r.VehicleId));
         }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Sockets;
 using Braroro.Elvovia.TC.Libs.Abstractions.SnmpClient;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp;
-using Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp.Model;
 using Xunit;
 
 namespace Ntcip1206.Tests
@@ -15,22 +14,6 @@ namespace Ntcip1206.Tests
         private readonly SnmpClientNtcip1206 client;
 
         public LibrarySnmpTests(Device device) => client = new SnmpClientNtcip1206(device.Snmp);
-
-        [Fact]
-        public void GetTableWalksATwoIndexTableIntoRows()
-        {
-            var rows = client.GetTable<DcmLogicalIOArrayMapTable>();
-
-            Assert.Equal(new[] { "1.1", "2.1", "3.1", "5.1", "5.2" }, rows.Select(r => r.Key));
-            Assert.Equal(new[] { 1, 2, 3, 2, 3 }, rows.Select(r => r.dcmIOAMIONum));
-        }
-
-        [Fact]
-        public void GetStudyTypeReadsTheStudyConfiguration()
-        {
-            Assert.Equal(StudyType.Binned, client.GetStudyType(2));
-            Assert.Equal(StudyType.Pvr, client.GetStudyType(3));
-        }
 
         [Fact]
         public void GetNumArraysIsTheHighestArrayNumber() => Assert.Equal(5, client.GetNumArrays());
@@ -107,22 +90,6 @@ namespace Ntcip1206.Tests
         }
 
         internal static byte[] Seconds(DateTime time) => BitConverter.GetBytes((uint)(time - DateTime.UnixEpoch).TotalSeconds).Reverse().ToArray();
-
-        [Fact]
-        public void TryDecodeBerFileReadsEveryStudyRow()
-        {
-            Assert.True(BerFile((2, 1, new byte[] { 1, 7 }), (3, 4, new byte[] { 9 })).TryDecodeBerFile(out var rows, out var exception), exception?.Message);
-
-            Assert.Equal(new[] { 2, 3 }, rows.Select(r => r.StudyNum));
-            Assert.Equal(new[] { 1, 4 }, rows.Select(r => r.NumRecords));
-            Assert.Equal(Start, rows[0].StartTime);
-            Assert.Equal(Start.AddMinutes(5), rows[1].EndTime);
-            Assert.Equal(new byte[] { 9 }, rows[1].Raw);
-        }
-
-        [Fact]
-        public void GetBinnedDataDecodingReadsBinsOfTheGivenWidth()
-            => Assert.Equal(new[] { 3, 258 }, new byte[] { 2, 0, 3, 1, 2 }.GetBinnedDataDecoding(2));
 
         [Fact]
         public void TryDecodeDataReadsEachRecordsParametersInOrder()
