@@ -33,55 +33,26 @@ namespace Braroro.Elvovia.Libs.Net.Ftp
     {
     }
 
-    public sealed class FtpClient : IFtpClient, IDisposable
+    /// <summary>A client whose sessions last one call: Connect checks the connection and closes it, each download opens its own.</summary>
+    public abstract class OneSessionClient<TSession> where TSession : IDisposable
     {
-        private FluentFTP.FtpClient client;
+        protected IFtpConnection Connection { get; private set; }
+
+        protected int TimeoutMs { get; private set; }
 
         public void Connect(IFtpConnection connection, int timeoutMs)
         {
-            client?.Dispose();
-            client = new FluentFTP.FtpClient(connection.Url, connection.Username, connection.Password, connection.Port);
-            client.Config.ConnectTimeout = timeoutMs;
-            client.Config.ReadTimeout = timeoutMs;
-            client.Connect();
+            Connection = connection;
+            TimeoutMs = timeoutMs;
+            using var session = Open();
         }
 
         public bool TryDownload(string path, out byte[] data, out Exception exception)
         {
             try
             {
-                exception = client.DownloadBytes(out data, path) ? null : new FileNotFoundException(path);
-            }
-            catch (Exception e)
-            {
-                data = null;
-                exception = e;
-            }
-            return exception == null;
-        }
-
-        public void Dispose() => client?.Dispose();
-    }
-
-    public sealed class SFtpClient : ISFtpClient, IDisposable
-    {
-        private SftpClient client;
-
-        public void Connect(IFtpConnection connection, int timeoutMs)
-        {
-            client?.Dispose();
-            client = new SftpClient(connection.Url, connection.Port, connection.Username, connection.Password);
-            client.ConnectionInfo.Timeout = TimeSpan.FromMilliseconds(timeoutMs);
-            client.Connect();
-        }
-
-        public bool TryDownload(string path, out byte[] data, out Exception exception)
-        {
-            try
-            {
-                using var stream = new MemoryStream();
-                client.DownloadFile(path, stream);
-                data = stream.ToArray();
+                using var session = Open();
+                data = Download(session, path);
                 exception = null;
             }
             catch (Exception e)
@@ -92,6 +63,41 @@ namespace Braroro.Elvovia.Libs.Net.Ftp
             return exception == null;
         }
 
-        public void Dispose() => client?.Dispose();
+        protected abstract TSession Open();
+
+        protected abstract byte[] Download(TSession session, string path);
+    }
+
+    public sealed class FtpClient : OneSessionClient<FluentFTP.FtpClient>, IFtpClient
+    {
+        protected override FluentFTP.FtpClient Open()
+        {
+            var client = new FluentFTP.FtpClient(Connection.Url, Connection.Username, Connection.Password, Connection.Port);
+            client.Config.ConnectTimeout = TimeoutMs;
+            client.Config.ReadTimeout = TimeoutMs;
+            client.Connect();
+            return client;
+        }
+
+        protected override byte[] Download(FluentFTP.FtpClient session, string path)
+            => session.DownloadBytes(out var data, path) ? data : throw new FileNotFoundException(path);
+    }
+
+    public sealed class SFtpClient : OneSessionClient<SftpClient>, ISFtpClient
+    {
+        protected override SftpClient Open()
+        {
+            var client = new SftpClient(Connection.Url, Connection.Port, Connection.Username, Connection.Password);
+            client.ConnectionInfo.Timeout = TimeSpan.FromMilliseconds(TimeoutMs);
+            client.Connect();
+            return client;
+        }
+
+        protected override byte[] Download(SftpClient session, string path)
+        {
+            using var stream = new MemoryStream();
+            session.DownloadFile(path, stream);
+            return stream.ToArray();
+        }
     }
 }
