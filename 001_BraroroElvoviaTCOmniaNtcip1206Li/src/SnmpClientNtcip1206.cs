@@ -221,6 +221,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
 				AddVariable((props[0].GetCustomAttribute(typeof(ObjectIdentifierAttribute)) as ObjectIdentifierAttribute).Oid ?? "");
 
 				var resultNext = (Dictionary<string, object>)GetNext();
+				if (resultNext == null) return finalList;
 				var keyResult = resultNext.First().Key.Split('.');
 				lastValue = keyResult[keyResult.Count() - 2];
 			}
@@ -230,8 +231,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
 			ClearVariable();
 			CreatePdu(PduType.GetRequest);
 
-			//Find all the rows
-			for (int i = lastIndex; i > (lastIndex - numRows); i--)
+			//Find all the rows, down to row 1 when the device holds fewer than numRows
+			for (int i = lastIndex; i > (lastIndex - numRows) && i > 0; i--)
 			{
 				var table = Activator.CreateInstance<T>();
 
@@ -242,8 +243,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
 					AddVariable($"{(prop.GetCustomAttribute(typeof(ObjectIdentifierAttribute)) as ObjectIdentifierAttribute).Oid}.{lastValue}.{i}");
 					var result = (Dictionary<string, object>)Get();
 
-					// There is no null check here. If all retries return null, this line throws
-					// instead of ending the loop.
+					// If all retries return null, the rows read so far are returned.
+					if (result == null) return finalList;
 					var pair = result.First();
 
 					//Set value depending on type
@@ -551,11 +552,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                 {
                     result[toAdd] = new List<Tuple<string, object>>();
 
-                    // Every cell whose OID text ends with the row key is collected on the first
-                    // visit to that key. Later cells of the same row are skipped by the
-                    // ContainsKey check.
+                    // Every cell whose OID ends with the row key as whole components is collected
+                    // on the first visit to that key. Later cells of the same row are skipped by
+                    // the ContainsKey check.
                     var toAssign = walkResult
-                        .Where(x => x.Key.EndsWith(toAdd))
+                        .Where(x => x.Key.EndsWith("." + toAdd))
                         .Select(x => new { x.Key, x.Value })
                         .ToList();
 
@@ -589,10 +590,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                 {
                     result[toAdd] = new List<Tuple<string, object>>();
 
-                    // Cells are matched by OID prefix, so a column collects every key whose text
-                    // starts with that column OID.
+                    // Cells are matched by OID prefix, so a column collects every key that starts
+                    // with that column OID as whole components.
                     var toAssign = walkResult
-                        .Where(x => x.Key.StartsWith(toAdd))
+                        .Where(x => x.Key.StartsWith(toAdd + "."))
                         .Select(x => new { x.Key, x.Value })
                         .ToList();
 

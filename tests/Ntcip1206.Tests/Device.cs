@@ -13,7 +13,7 @@ using Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp;
 namespace Ntcip1206.Tests
 {
     /// <summary>
-    /// The detection unit: snmpsim serving Device/public.snmprec and pyftpdlib serving a folder,
+    /// The detection unit: snmpsim serving the Device/*.snmprec files (one per community) and pyftpdlib serving a folder,
     /// both on 127.0.0.1 and free ports, stopped with the fixture.
     /// </summary>
     public sealed class Device : IDisposable
@@ -26,7 +26,7 @@ namespace Ntcip1206.Tests
         {
             data = Directory.CreateTempSubdirectory("device").FullName;
             FtpRoot = Directory.CreateDirectory(Path.Combine(data, "ftp")).FullName;
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Device", "public.snmprec"), Path.Combine(data, "public.snmprec"));
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Device"))) File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
             Process.Start("chmod", $"-R a+rwx {data}").WaitForExit();
             Snmp = new SnmpClientConfiguration { Host = "127.0.0.1", Port = FreePort(SocketType.Dgram), Community = "public", Version = SnmpVersion.Two };
             FtpPort = FreePort(SocketType.Stream);

@@ -268,7 +268,7 @@ namespace Ntcip1206.Tests
 
             adapter.Tick<AssetAlignmentTask>();
 
-            Assert.Equal(new[] { "DU1-3", "DU1-5" }, Requested(adapter, RequestKind.New));
+            Assert.Equal(new[] { "DU1-3", "DU1-5", "DU1-11" }, Requested(adapter, RequestKind.New));
             Assert.Empty(Requested(adapter, RequestKind.Delete));
         }
 
@@ -281,7 +281,7 @@ namespace Ntcip1206.Tests
             adapter.Tick<AssetAlignmentTask>();
 
             Assert.Equal(new[] { "DU1-4" }, Requested(adapter, RequestKind.Delete));
-            Assert.Equal(new[] { "DU1-2", "DU1-3", "DU1-5" }, Requested(adapter, RequestKind.New));
+            Assert.Equal(new[] { "DU1-2", "DU1-3", "DU1-5", "DU1-11" }, Requested(adapter, RequestKind.New));
         }
 
         [Fact]

@@ -11,18 +11,19 @@ namespace Ntcip1206.Tests
 {
     public class LibrarySnmpTests : IClassFixture<Device>
     {
+        private readonly Device device;
         private readonly SnmpClientNtcip1206 client;
 
-        public LibrarySnmpTests(Device device) => client = new SnmpClientNtcip1206(device.Snmp);
+        public LibrarySnmpTests(Device device) => client = new SnmpClientNtcip1206((this.device = device).Snmp);
 
         [Fact]
-        public void GetNumArraysIsTheHighestArrayNumber() => Assert.Equal(5, client.GetNumArrays());
+        public void GetNumArraysIsTheHighestArrayNumber() => Assert.Equal(11, client.GetNumArrays());
 
         [Fact]
         public void TryGetIndexesGivesTheArrayNumbersOrFailsWithoutAnAnswer()
         {
             Assert.True(client.TryGetIndexes(out var indexes, out var exception));
-            Assert.Equal(new[] { 1, 2, 3, 5 }, indexes);
+            Assert.Equal(new[] { 1, 2, 3, 5, 11 }, indexes);
             Assert.Null(exception);
 
             var silent = new SnmpClientNtcip1206(new SnmpClientConfiguration { Host = "127.0.0.1", Port = Device.FreePort(SocketType.Dgram), Community = "public" });
@@ -38,6 +39,9 @@ namespace Ntcip1206.Tests
             var newest = client.GetFilesToBeDownloaded(false);
             Assert.Equal(new[] { "1.7", "1.5", "1.4", "1.3" }, newest.Select(f => f.Index));
             Assert.Equal(1765000000 + 7 * 300, newest[0].UnixTimeStamp);
+
+            var fewFiles = new SnmpClientNtcip1206(new SnmpClientConfiguration { Host = "127.0.0.1", Port = device.Snmp.Port, Community = "fewfiles", Version = SnmpVersion.Two });
+            Assert.Equal(new[] { "1.3", "1.1" }, fewFiles.GetFilesToBeDownloaded(false).Select(f => f.Index));
         }
     }
 
