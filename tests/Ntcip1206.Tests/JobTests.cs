@@ -7,6 +7,7 @@ using Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp.Model;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.DataModel;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Ntcip1206.Tests.LibraryDecodingTests;
@@ -140,24 +141,28 @@ namespace Ntcip1206.Tests
         }
 
         [Fact]
-        public void DetectorAlarmsAreNotConfiguredWithoutLogicalRowsAndDisabledOverFaulty()
+        public void DetectorAlarmsAreNotConfiguredWithoutLogicalRowsAndDisabledOverFaultyUnderADashedUnitId()
         {
-            using var adapter = new Adapter(device, new[] { Adapter.Detector("DU1-3"), Adapter.Detector("DU1-4"), Adapter.Detector("DU1-5") });
+            using var adapter = new Adapter(device, new[] { Adapter.Detector("DU-1-3"), Adapter.Detector("DU-1-4"), Adapter.Detector("DU-1-5") },
+                                            new[] { Adapter.UnitAsset(device, 100, "DU-1", Adapter.Unit) });
 
             adapter.Tick<DiagnosticTask>();
 
             Assert.Equal(new[] { 1, 2, 2, 2 }, Statuses(adapter));
-            Assert.Equal(new[] { AlarmType.DisabledIO, AlarmType.NotConfigured }, adapter.Repository<AlarmDto>().GetAll().Select(a => a.AlarmType).OrderBy(a => a));
+            Assert.Equal(new[] { AlarmType.DisabledIO, AlarmType.FaultIO, AlarmType.NotConfigured }, adapter.Repository<AlarmDto>().GetAll().Select(a => a.AlarmType).OrderBy(a => a));
         }
 
         [Fact]
-        public void SetAlarmsKeepsFaultOpenUnderDisabledAndClosesBothWhenClean()
+        public void SetAlarmsKeepsEachIoAlarmOpenWhileADetectorHasItAndClosesBothWhenClean()
         {
             using var adapter = new Adapter(device, Array.Empty<object>());
             var alarms = adapter.Repository<AlarmDto>();
-            alarms.SetAlarm("u", AlarmType.FaultIO);
+            alarms.SetAlarm("u", AlarmType.DisabledIO);
 
-            alarms.SetAlarms("u", new[] { AlarmType.None, AlarmType.DisabledIO });
+            alarms.SetAlarms("u", new[] { AlarmType.None, AlarmType.FaultIO });
+            Assert.Equal(new[] { AlarmType.FaultIO }, alarms.GetAll().Select(a => a.AlarmType));
+
+            alarms.SetAlarms("u", new[] { AlarmType.FaultIO, AlarmType.DisabledIO });
             Assert.Equal(new[] { AlarmType.DisabledIO, AlarmType.FaultIO }, alarms.GetAll().Select(a => a.AlarmType).OrderBy(a => a));
 
             alarms.SetAlarms("u", new[] { AlarmType.None });
@@ -273,15 +278,15 @@ namespace Ntcip1206.Tests
         }
 
         [Fact]
-        public void AGapInTheArrayNumbersRemovesItsDetectorAndAMalformedExternalIdLeavesItsUnitAlone()
+        public void AGapInTheArrayNumbersRemovesItsDetectorOfADashedUnitAndAMalformedExternalIdLeavesItsUnitAlone()
         {
-            var units = new[] { Adapter.UnitAsset(device, 100, "DU1", Adapter.Unit), Adapter.UnitAsset(device, 200, "DU2", "unit-200") };
-            using var adapter = new Adapter(device, new[] { Adapter.Detector("DU1-1"), Adapter.Detector("DU1-4"), Adapter.Detector("DU2X", 200) }, units);
+            var units = new[] { Adapter.UnitAsset(device, 100, "DU-1", Adapter.Unit), Adapter.UnitAsset(device, 200, "DU2", "unit-200") };
+            using var adapter = new Adapter(device, new[] { Adapter.Detector("DU-1-1"), Adapter.Detector("DU-1-4"), Adapter.Detector("DU2X", 200) }, units);
 
             adapter.Tick<AssetAlignmentTask>();
 
-            Assert.Equal(new[] { "DU1-4" }, Requested(adapter, RequestKind.Delete));
-            Assert.Equal(new[] { "DU1-2", "DU1-3", "DU1-5", "DU1-11" }, Requested(adapter, RequestKind.New));
+            Assert.Equal(new[] { "DU-1-4" }, Requested(adapter, RequestKind.Delete));
+            Assert.Equal(new[] { "DU-1-2", "DU-1-3", "DU-1-5", "DU-1-11" }, Requested(adapter, RequestKind.New));
         }
 
         [Fact]
@@ -299,6 +304,19 @@ namespace Ntcip1206.Tests
             Assert.Equal(Adapter.Unit, mapping.detectionUnit.Uid);
             Assert.Equal(new[] { "DU1-1" }, mapping.detectors.Select(d => d.ExternalId));
             Assert.Equal(device.Snmp.Port, mapping.clientConfiguration.Port);
+        }
+
+        [Fact]
+        public void DetectorsCacheFindsUnitsAddedToTheStatusMapAfterAnEmptyFirstLoad()
+        {
+            var detectors = new[] { Adapter.Detector("DU1-1") };
+            using var adapter = new Adapter(device, detectors, Array.Empty<object>());
+            var cache = adapter.Service<IDetectorsCache>();
+            Assert.Empty(cache.GetNtcip1204DetectionUnitsMapping());
+
+            File.WriteAllText(Path.Combine(adapter.Folder, "statusmap.json"), JsonConvert.SerializeObject(detectors.Prepend(Adapter.UnitAsset(device, 100, "DU1", Adapter.Unit))));
+
+            Assert.Equal(Adapter.Unit, Assert.Single(cache.GetNtcip1204DetectionUnitsMapping()).detectionUnit.Uid);
         }
     }
 

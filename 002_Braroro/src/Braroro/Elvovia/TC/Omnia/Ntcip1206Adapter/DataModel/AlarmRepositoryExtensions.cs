@@ -22,8 +22,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.DataModel
 
         /// <summary>
         /// The unit's alarms from its detectors' alarms: NotConfigured when any detector is not
-        /// configured; DisabledIO when any IO is disabled, else FaultIO when any is faulty, and only
-        /// when neither are both IO alarms closed.
+        /// configured, DisabledIO when any IO is disabled, FaultIO when any is faulty; each is
+        /// closed when no detector has it.
         /// </summary>
         public static void SetAlarms(this IRepository<AlarmDto> repository, string uid, IEnumerable<AlarmType> detectorAlarms)
         {
@@ -41,13 +41,17 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.DataModel
             {
                 repository.SetAlarm(uid, AlarmType.DisabledIO);
             }
-            else if (alarms.Contains(AlarmType.FaultIO))
+            else
+            {
+                repository.CloseAlarm(uid, AlarmType.DisabledIO);
+            }
+
+            if (alarms.Contains(AlarmType.FaultIO))
             {
                 repository.SetAlarm(uid, AlarmType.FaultIO);
             }
             else
             {
-                repository.CloseAlarm(uid, AlarmType.DisabledIO);
                 repository.CloseAlarm(uid, AlarmType.FaultIO);
             }
         }

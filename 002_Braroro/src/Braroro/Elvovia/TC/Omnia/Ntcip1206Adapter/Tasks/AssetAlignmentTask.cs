@@ -121,10 +121,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             var assetsToRemove = new System.Collections.Generic.List<Asset>();
             foreach (var asset in detectors)
             {
-                // ExternalId is expected as "<unit>-<index>"; a value with no "-" throws on [1]
-                // and a non-numeric part throws on Parse, which aborts the whole unit's alignment
-                // through the catch below, so no deletes or additions are sent for it.
-                var index = int.Parse(asset.ExternalId.Split("-")[1]);
+                // ExternalId is expected as "<unit>-<index>"; the index is the part after the last
+                // "-", as the unit's own id may hold dashes. A value with no "-" or a non-numeric
+                // index throws on Parse, which aborts the whole unit's alignment through the catch
+                // below, so no deletes or additions are sent for it.
+                var index = int.Parse(asset.ExternalId.Split("-").Last());
                 if (!detectorIndexes.Contains(index))
                 {
                     assetsToRemove.Add(asset);

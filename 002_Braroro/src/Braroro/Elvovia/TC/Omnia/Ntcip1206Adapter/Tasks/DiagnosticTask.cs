@@ -98,11 +98,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
         private static AlarmType GetAlarm(Asset detector, List<DcmLogicalIOArrayMapTable> dcmLogical, List<DcmPhysicalLogicalMapTable> dcmPhysical) {
             try {
-                // ExternalId is expected as "<x>-<array number>"; the second dash-separated part
-                // selects the logical I/O array, so "D-3" gives 3. No dash, an empty second part
-                // or a non-number falls back to array 0, which then matches only records with
-                // array number 0.
-                var arrayNum = detector.ExternalId.Contains("-") && int.TryParse(detector.ExternalId.Split("-")[1], out int temp) ? temp : 0;
+                // ExternalId is expected as "<x>-<array number>"; the part after the last dash
+                // selects the logical I/O array, so "D-3" and "D-1-3" give 3. No dash, an empty
+                // last part or a non-number falls back to array 0, which then matches only records
+                // with array number 0.
+                var arrayNum = detector.ExternalId.Contains("-") && int.TryParse(detector.ExternalId.Split("-").Last(), out int temp) ? temp : 0;
                 var dcmLogicalRecords = dcmLogical.Where(r => r.dcmIOAMArrNum == arrayNum).ToList();
 
                 // A detector whose array has no logical mapping rows, or whose I/O numbers have no

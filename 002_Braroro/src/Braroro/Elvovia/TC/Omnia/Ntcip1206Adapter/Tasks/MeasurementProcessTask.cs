@@ -262,7 +262,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                     // all 0. Every configured class is therefore always present in the output.
                     if (pvrMeasure.Any())
                     {
-                        time = pvrMeasure.FirstOrDefault().EndTime;
+                        sampleTime = pvrMeasure.FirstOrDefault().EndTime;
                         count = pvrMeasure.Count;
                         speed = Math.Round(pvrMeasure.Select(m => m.Speed).Average() * 0.036, 2, MidpointRounding.AwayFromZero);
                         weigth = Math.Round(pvrMeasure.Select(m => m.TotalGrossWeight).Average(), 2, MidpointRounding.AwayFromZero);

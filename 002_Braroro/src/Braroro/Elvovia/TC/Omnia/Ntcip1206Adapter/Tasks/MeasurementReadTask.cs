@@ -94,6 +94,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
                 // Port 22 selects the SFTP client; any other port uses plain FTP.
                 IFtpClient ftpClient = ftpConnection.Port == 22 ? dependencyResolver.Resolve<ISFtpClient>() : dependencyResolver.Resolve<IFtpClient>();
+                // The client is released when this unit's pass ends, whether it succeeds or throws.
+                using var ftpSession = ftpClient as IDisposable;
 
                 // Connect timeout is 5000, in the units the FTP client uses.
                 ftpClient.Connect(ftpConnection, 5000);

@@ -165,10 +165,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             {
                 try
                 {
-                    // ExternalId must contain a '-' followed by an integer, e.g. "D-12" gives
+                    // ExternalId must end in a '-' followed by an integer, e.g. "D-12" gives
                     // array number 12; a missing part or non-number throws and is caught below, so
                     // that detector gets no status this run and sets no alarm flag.
-                    int detectorArrayNum = int.Parse(detector.ExternalId.Split("-")[1]);
+                    int detectorArrayNum = int.Parse(detector.ExternalId.Split("-").Last());
                     var foundDcmLogicalIOArrayMaps =
                         dcmLogicalIOArrayMapTables.Where(r => r.dcmIOAMArrNum == detectorArrayNum).ToList();
 
@@ -239,22 +239,23 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 operationalAlarmService.CloseAlarm(du.Uid, AlarmType.NotConfigured);
             }
 
-            // Only one IO alarm is raised per run: when both disabled and faulty inputs are found,
-            // DisabledIO wins and FaultIO is neither set nor closed, so an earlier FaultIO stays
-            // open.
+            // Each IO alarm is set while a detector reports it and closed otherwise; a detector
+            // that threw in the loop counts as clean here.
             if (disabledIO)
             {
                 operationalAlarmService.SetAlarm(du.Uid, AlarmType.DisabledIO);
             }
-            else if (faultIO)
+            else
+            {
+                operationalAlarmService.CloseAlarm(du.Uid, AlarmType.DisabledIO);
+            }
+
+            if (faultIO)
             {
                 operationalAlarmService.SetAlarm(du.Uid, AlarmType.FaultIO);
             }
             else
             {
-                // Both IO alarms are closed only when no detector reported status 2 or 3; a
-                // detector that threw in the loop counts as clean here.
-                operationalAlarmService.CloseAlarm(du.Uid, AlarmType.DisabledIO);
                 operationalAlarmService.CloseAlarm(du.Uid, AlarmType.FaultIO);   
             }
         }

@@ -20,6 +20,7 @@ using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Abstractions.Config;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Abstractions.Data;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerService;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -48,11 +49,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         private readonly object locker2 = new object();
         #endregion
         private readonly IMeasurementDbRepository measurementDbRepository;
-        private readonly List<BinFiltersConfiguration> binsFilterConfigurations = new List<BinFiltersConfiguration>();
+        // The download timers add and read entries in parallel, so the list is a concurrent queue.
+        private readonly ConcurrentQueue<BinFiltersConfiguration> binsFilterConfigurations = new ConcurrentQueue<BinFiltersConfiguration>();
         private readonly bool notAggregatedData;
         private readonly List<MeasurementDB> measurementsCache = new List<MeasurementDB>();
         private readonly DateTime[] PeriodToConsider = new DateTime[2] { DateTime.MinValue, DateTime.MinValue };
-        private readonly Dictionary<string, List<BaseTable>> hostToPVTStudyConfigTable = new Dictionary<string, List<BaseTable>>();
+        private readonly ConcurrentDictionary<string, List<BaseTable>> hostToPVTStudyConfigTable = new ConcurrentDictionary<string, List<BaseTable>>();
         private readonly IAssetRetrieveService assetRetrieveService;
         private readonly IAlarmService operationalAlarmService;
         private readonly int maxNumClasses = 6;
@@ -274,9 +276,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 var measurements = new List<Measurement>();
                 foreach (var arrayNumber in nonVehicleClassMeasures.Select(m => m.ArrayNum).ToList().Distinct())
                 {
-                    // The detectors cache is keyed by the lower-case unit GUID. The indexer throws
-                    // if the unit has no entry, and the exception is not caught in this method.
-                    var detector = detectorsCache[detectionUnitGUID.ToString().ToLower()]?.Where(d =>
+                    // The detectors cache is keyed by the lower-case unit GUID. A unit with no
+                    // entry finds no detector.
+                    var detector = detectorsCache.GetValueOrDefault(detectionUnitGUID.ToString().ToLower())?.Where(d =>
                        d.ExternalId == $"{detectionUnit.ExternalId}-{arrayNumber}")?.FirstOrDefault();
                     if (detector != null)
                     {
@@ -295,7 +297,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 }
                 foreach (var arrayNumber in vehicleClassMeasures.Select(m => m.ArrayNum).ToList().Distinct())
                 {
-                    var detector = detectorsCache[detectionUnitGUID.ToString().ToLower()]?.Where(d =>
+                    var detector = detectorsCache.GetValueOrDefault(detectionUnitGUID.ToString().ToLower())?.Where(d =>
                            d.ExternalId == $"{detectionUnit.ExternalId}-{arrayNumber}")?.FirstOrDefault();
                     if (detector != null)
                     {
@@ -370,7 +372,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 // detector lookup drops any that don't match this unit's external id.
                 foreach (var arrayNumber in groupedMeasures.Select(m => m.ArrayNum).ToList().Distinct())
                 {
-                    var detector = detectorsCache[detectionUnitGUID.ToString().ToLower()]?.Where(d =>
+                    var detector = detectorsCache.GetValueOrDefault(detectionUnitGUID.ToString().ToLower())?.Where(d =>
                     d.ExternalId == $"{detectionUnit.ExternalId}-{arrayNumber}")?.FirstOrDefault();
 
                     if (detector != null)
@@ -400,7 +402,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
                 foreach (var arrayNumber in groupedMeasures.Select(m => m.ArrayNum).ToList().Distinct())
                 {
-                    var detector = detectorsCache[detectionUnitGUID.ToString().ToLower()]?.Where(d =>
+                    var detector = detectorsCache.GetValueOrDefault(detectionUnitGUID.ToString().ToLower())?.Where(d =>
                        d.ExternalId == $"{detectionUnit.ExternalId}-{arrayNumber}")?.FirstOrDefault();
                     if (detector != null)
                     {
@@ -684,7 +686,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 var dcmBinnedFilterDefTableInstance = table.Where(f => f.dcmBinHeading == "1.3.6.1.4.1.1206.4.2.9.4.9.1.1").ToList();
                 var dcmBinnedFilterDefTableSpeed = table.Where(f => f.dcmBinHeading == "1.3.6.1.4.1.1206.4.2.9.1.8").ToList();
 
-                binsFilterConfigurations.Add(new BinFiltersConfiguration
+                binsFilterConfigurations.Enqueue(new BinFiltersConfiguration
                 {
                     IPAddress = value.Host,
                     dcmIOAMArrNum = dcmBinnedFilterDefTableInstance.Select(f => f.dcmBFDBinnedFilterNum).ToArray(),
@@ -695,7 +697,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
                 if (dcmBinnedFilterDefTableSpeed.Any())
                 {
-                    binsFilterConfigurations.Add(new BinFiltersConfiguration
+                    binsFilterConfigurations.Enqueue(new BinFiltersConfiguration
                     {
                         IPAddress = value.Host,
                         dcmIOAMArrNum = dcmBinnedFilterDefTableInstance.Select(f => f.dcmBFDBinnedFilterNum).ToArray(),
@@ -710,17 +712,19 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         }
 
         /// <summary>
-        /// Reads the list without taking locker2. Each unit is handled by only one timer slice, so
-        /// its list is only written by that timer.
+        /// Reads the list under locker2, since other timers add units to the dictionary under it.
         /// </summary>
         private bool CheckIfAlreadyDownloaded(string duUid, string filePath)
         {
-            if (detectionUnitToDownloadedPath[duUid].Any(x => x == filePath))
+            lock (locker2)
             {
-                return true;
-            }
+                if (detectionUnitToDownloadedPath[duUid].Any(x => x == filePath))
+                {
+                    return true;
+                }
 
-            return false;
+                return false;
+            }
         }
 
         /// <summary>
@@ -899,10 +903,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         {
             #region Retrieving PVR Configuration
             // The PVR study configuration is read once per host and cached for the life of the
-            // task.
+            // task. The timers share the cache, so it is a concurrent dictionary.
             if (!hostToPVTStudyConfigTable.ContainsKey(configuration.Host))
             {
-                hostToPVTStudyConfigTable.Add(configuration.Host,
+                hostToPVTStudyConfigTable.TryAdd(configuration.Host,
                     snmpClients[timerIndex].GetTable(configuration, typeof(DcmPvrStudyConfigTable), 1000, "dcmPSCStudtNum", "dcmPvrParam"));
             }
             #endregion

@@ -34,13 +34,13 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
         /// The first access loads and caches the units. An empty or failed load is not cached,
         /// because the field stays null, so the next access tries the status map again.
         /// </summary>
-        private Dictionary<string, Asset> DetectionUnits => detectionUnits ?? (detectionUnits = LoadDetectionUnits());
+        private Dictionary<string, Asset> DetectionUnits => detectionUnits ?? LoadDetectionUnits();
 
         /// <summary>
         /// This loads lazily in the same way as DetectionUnits. It depends on DetectionUnits, so
         /// reading it may trigger both loads.
         /// </summary>
-        private Dictionary<int, Asset[]> TrafficDetectors => trafficDetectors ?? (trafficDetectors = LoadTrafficDetectors());
+        private Dictionary<int, Asset[]> TrafficDetectors => trafficDetectors ?? LoadTrafficDetectors();
 
         #endregion private lazy properties
 
@@ -289,9 +289,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
                     // The total counts a detector once for each unit it is grouped under.
                     int total = res.SelectMany(p => p.Value).Count();
                     Logger.Info($"Total {AssetType.TrafficDetector} loaded: {total}");
-                    // The result is cached only on success. Empty or failed loads are retried on
-                    // the next access.
-                    trafficDetectors = res;
+                    // The result is cached only on success, with the units loaded. Empty or failed
+                    // loads are retried on the next access.
+                    if (detectionUnits != null) trafficDetectors = res;
                     return res;
                 }
                 catch (Exception e)

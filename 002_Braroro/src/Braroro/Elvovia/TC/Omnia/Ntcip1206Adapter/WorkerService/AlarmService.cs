@@ -18,15 +18,15 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerService
         /// </summary>
         public void SetOperationalAlarm(string detectionUnitUid, string vehicleId, int vehicleStatusFlag, int[] AxleWeightViolationCode, DateTime timeStamp)
         {
-            // This check and insert run outside the lock, so concurrent first calls for a new unit
-            // can race on the dictionary.
-            if (!activeOperationalAlarms.ContainsKey(detectionUnitUid))
-            {
-                activeOperationalAlarms[detectionUnitUid] = new List<OperationalAlarm>();
-            }
-
             lock (locker)
             {
+                // The unit's list is created under the lock too, so concurrent first calls for a
+                // new unit share one list.
+                if (!activeOperationalAlarms.ContainsKey(detectionUnitUid))
+                {
+                    activeOperationalAlarms[detectionUnitUid] = new List<OperationalAlarm>();
+                }
+
                 if ((vehicleStatusFlag & (1 << 2)) != 0)
                 {
                     activeOperationalAlarms[detectionUnitUid].Add(new OperationalAlarm() { Timestamp = timeStamp, AlarmType = OperationalAlarmType.overHeight, VehicleId = vehicleId });

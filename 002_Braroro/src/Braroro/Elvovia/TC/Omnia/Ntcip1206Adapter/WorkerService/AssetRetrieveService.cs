@@ -106,14 +106,13 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerService
                 string community = "SNMP_COMMUNITY";
                 foreach (var asset in detectionUnits)
                 {
-                    // A missing parameter makes FirstOrDefault return default, and .Value then
-                    // throws. A port that isn't a number makes int.Parse throw. Either aborts the
-                    // reload with toBeReloaded still true, so the next call retries.
+                    // A missing parameter yields an empty string and a missing or non-numeric port
+                    // yields 0, so one unit's settings can't abort the reload of all units.
                     DCMConnectionValues.Add(asset.Uid, new SnmpClientConfiguration()
                     {
-                        Host = asset.Parameters.FirstOrDefault(p => p.Key == address && p.Value != null).Value.ToString(),
-                        Port = int.Parse(asset.Parameters.FirstOrDefault(p => p.Key == port && p.Value != null).Value.ToString()),
-                        Community = asset.Parameters.FirstOrDefault(p => p.Key == community && p.Value != null).Value.ToString(),
+                        Host = asset.Parameters.FirstOrDefault(p => p.Key == address && p.Value != null)?.Value.ToString() ?? string.Empty,
+                        Port = int.TryParse(asset.Parameters.FirstOrDefault(p => p.Key == port && p.Value != null)?.Value.ToString(), out int snmpPort) ? snmpPort : 0,
+                        Community = asset.Parameters.FirstOrDefault(p => p.Key == community && p.Value != null)?.Value.ToString() ?? string.Empty,
                         Version = SnmpVersion.V1
                     });
                 }
@@ -125,14 +124,14 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerService
                 string ftpPort = "FTP_PORT";
                 foreach (var asset in detectionUnits)
                 {
-                    // Add throws if two units share a Uid. The same missing-parameter and parse
-                    // failures apply as for SNMP.
+                    // Add throws if two units share a Uid. Missing parameters and ports are
+                    // handled as for SNMP.
                     FTPConnectionValues.Add(asset.Uid, new FtpClientConfiguration()
                     {
-                        Host = asset.Parameters.FirstOrDefault(p => p.Key == ftpAddress && p.Value != null).Value.ToString(),
-                        Username = asset.Parameters.FirstOrDefault(p => p.Key == ftpUsername && p.Value != null).Value.ToString(),
-                        Password = asset.Parameters.FirstOrDefault(p => p.Key == ftpPassword && p.Value != null).Value.ToString(),
-                        Port = int.Parse(asset.Parameters.FirstOrDefault(p => p.Key == ftpPort && p.Value != null).Value.ToString())
+                        Host = asset.Parameters.FirstOrDefault(p => p.Key == ftpAddress && p.Value != null)?.Value.ToString() ?? string.Empty,
+                        Username = asset.Parameters.FirstOrDefault(p => p.Key == ftpUsername && p.Value != null)?.Value.ToString() ?? string.Empty,
+                        Password = asset.Parameters.FirstOrDefault(p => p.Key == ftpPassword && p.Value != null)?.Value.ToString() ?? string.Empty,
+                        Port = int.TryParse(asset.Parameters.FirstOrDefault(p => p.Key == ftpPort && p.Value != null)?.Value.ToString(), out int ftpPortValue) ? ftpPortValue : 0
                     });
                 }
                 
