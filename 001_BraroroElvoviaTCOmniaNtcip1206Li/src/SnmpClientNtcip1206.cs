@@ -223,7 +223,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
 				var resultNext = (Dictionary<string, object>)GetNext();
 				if (resultNext == null) return finalList;
 				var keyResult = resultNext.First().Key.Split('.');
-				lastValue = keyResult[keyResult.Count() - 2];
+				// Kept with its trailing dot; one-index tables leave lastValue empty.
+				lastValue = keyResult[keyResult.Count() - 2] + ".";
 			}
 
 			// The GetNext variable is cleared before switching the PDU to GetRequest for the row
@@ -239,8 +240,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
 				foreach (var prop in props.Where(p => propertiesToGet.Contains(p.Name)))
 				{
 					ClearVariable();
-					// The row OID is the column OID, then the first index, then the row number i.
-					AddVariable($"{(prop.GetCustomAttribute(typeof(ObjectIdentifierAttribute)) as ObjectIdentifierAttribute).Oid}.{lastValue}.{i}");
+					// The row OID is the column OID, then the first index if any, then the row number i.
+					AddVariable($"{(prop.GetCustomAttribute(typeof(ObjectIdentifierAttribute)) as ObjectIdentifierAttribute).Oid}.{lastValue}{i}");
 					var result = (Dictionary<string, object>)Get();
 
 					// If all retries return null, the rows read so far are returned.
@@ -496,8 +497,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
         }
 
         /// <summary>
-        /// Returns at most 5 directory entries whose download flag is not 1. fromFirst picks either
-        /// the first 5 rows or the 5 rows ending at the current row count.
+        /// Returns at most 5 directory entries whose download flag is neither 1 nor 255, the flag
+        /// SetFileDownloaded writes by default. fromFirst picks either the first 5 rows or the 5
+        /// rows ending at the current row count.
         /// </summary>
         public List<BasicFileInfo> GetFilesToBeDownloaded(bool fromFirst=true)
         {
@@ -521,7 +523,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             // Entries are filtered after reading, so fewer than 5 files can be returned even when
             // more are pending on the device.
             return list
-                .Where(t => t.dcmFDSDownloadFlag != 1).ToList()
+                .Where(t => t.dcmFDSDownloadFlag != 1 && t.dcmFDSDownloadFlag != 255).ToList()
                 .Select(t => new BasicFileInfo
                 {
                     FilePath = t.dcmFDSFileName,

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Sockets;
 using Braroro.Elvovia.TC.Libs.Abstractions.SnmpClient;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp;
+using Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp.Model;
 using Xunit;
 
 namespace Ntcip1206.Tests
@@ -43,6 +44,10 @@ namespace Ntcip1206.Tests
             var fewFiles = new SnmpClientNtcip1206(new SnmpClientConfiguration { Host = "127.0.0.1", Port = device.Snmp.Port, Community = "fewfiles", Version = SnmpVersion.Two });
             Assert.Equal(new[] { "1.3", "1.1" }, fewFiles.GetFilesToBeDownloaded(false).Select(f => f.Index));
         }
+
+        [Fact]
+        public void GetTableFromIndexBackReadsAOneIndexTable()
+            => Assert.Equal(new[] { ("3", 3), ("2", 2) }, client.GetTableFromIndexBack<dcmStudyConfigTable>(2, 3, new[] { "dcmStudyType" }).Select(r => (r.Key, r.dcmStudyType)));
     }
 
     public class LibraryFileDownloadedTests : IClassFixture<Device>
@@ -56,7 +61,7 @@ namespace Ntcip1206.Tests
         {
             Assert.Contains(client.GetFilesToBeDownloaded(), f => f.Index == "1.4");
 
-            Assert.True(client.SetFileDownloaded("1.4", 1));
+            Assert.True(client.SetFileDownloaded("1.4"));
 
             Assert.DoesNotContain(client.GetFilesToBeDownloaded(), f => f.Index == "1.4");
         }

@@ -66,11 +66,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                 if (!result.ContainsKey(toAdd))
                 {
                     result[toAdd] = new List<Tuple<string, object>>();
-                    // This matches on the end of the key text, so the whole walk is scanned again
-                    // for every new row.
+                    // This matches the row index as whole trailing components, so the whole walk is
+                    // scanned again for every new row.
                     foreach (var arr in walkResult
                         .Where(x =>
-                            x.Key.EndsWith(toAdd))
+                            x.Key.EndsWith("." + toAdd))
                         .Select(x => new
                         {
                             x.Key,
@@ -106,7 +106,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                     result[toAdd] = new List<Tuple<string, object>>();
                     foreach (var arr in walkResult
                         .Where(x =>
-                            x.Key.StartsWith(toAdd))
+                            x.Key.StartsWith(toAdd + "."))
                         .Select(x => new
                         {
                             x.Key,
@@ -310,32 +310,35 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             SetConfig(configuration);
             CreateRequest();
             // For two-index tables, the first index is taken from the first instance of the first
-            // ObjectIdentifier property. It is the second-to-last component of that OID, and every
-            // row read below uses it.
+            // ObjectIdentifier property. It is the second-to-last component of that OID, kept with
+            // its trailing dot, and every row read below uses it. One-index tables leave it empty.
             if (numIndexes == 2)
             {
                 CreatePdu(PduType.GetNext);
                 AddVariable((properties[0].GetCustomAttribute(typeof(ObjectIdentifierAttribute)) as
                                 ObjectIdentifierAttribute)
                             ?.Oid ?? string.Empty);
-                var strings = GetNext().First().Key.Split('.');
-                tableIndex = strings[strings.Count() - 2];
+                var getNextResult = GetNext();
+                if (getNextResult == null) return result;
+                var strings = getNextResult.First().Key.Split('.');
+                tableIndex = strings[strings.Count() - 2] + ".";
             }
 
             ClearVariable();
             CreatePdu(PduType.Get);
-            // Rows are read from lastIndex downward, lastIndex included. For example, lastIndex 10
-            // and numRows 5 read rows 10, 9, 8, 7 and 6.
-            for (var i = lastIndex; i > lastIndex - numRows; i--)
+            // Rows are read from lastIndex downward, lastIndex included, and not below row 1. For
+            // example, lastIndex 10 and numRows 5 read rows 10, 9, 8, 7 and 6.
+            for (var i = lastIndex; i > lastIndex - numRows && i > 0; i--)
             {
                 var toAdd = Activator.CreateInstance(type);
                 foreach (var prop in properties.Where(p => propertiesToGet.Contains(p.Name)))
                 {
                     ClearVariable();
-                    AddVariable($"{(prop.GetCustomAttribute(typeof(ObjectIdentifierAttribute)) as ObjectIdentifierAttribute)?.Oid}.{tableIndex}.{i}");
-                    // First() throws if Get returns null after its retries, and also if the result
-                    // is empty.
-                    var el = Get().First();
+                    AddVariable($"{(prop.GetCustomAttribute(typeof(ObjectIdentifierAttribute)) as ObjectIdentifierAttribute)?.Oid}.{tableIndex}{i}");
+                    // If Get returns null after its retries, the rows read so far are returned.
+                    var getResult = Get();
+                    if (getResult == null) return result;
+                    var el = getResult.First();
                     if (el.Value is Integer32)
                     {
                         toAdd.GetType().GetProperty(prop.Name).SetValue(toAdd,
@@ -602,9 +605,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                     propertiesToGet);
             }
             
-            // Rows whose download flag is 1 are dropped. Index keeps the row key, which
-            // SetFileDownloaded can use.
-            return result.ToList().Where(t => (t as DcmFileDirStrucTable).dcmFDSDownloadFlag != 1).Select(t => new BasicFileInfo
+            // Rows whose download flag is 1, or 255 as SetFileDownloaded writes by default, are
+            // dropped. Index keeps the row key, which SetFileDownloaded can use.
+            return result.ToList().Where(t => (t as DcmFileDirStrucTable).dcmFDSDownloadFlag != 1 && (t as DcmFileDirStrucTable).dcmFDSDownloadFlag != 255).Select(t => new BasicFileInfo
             {
                 FilePath = (t as DcmFileDirStrucTable).dcmFDSFileName,
                 UnixTimeStamp = (t as DcmFileDirStrucTable).dcmFDSStartTime,

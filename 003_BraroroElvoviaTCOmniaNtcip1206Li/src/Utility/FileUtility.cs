@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Text;
 using System.Dynamic;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Abstractions.Utility;
 using Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp.Model;
@@ -71,8 +72,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Utility
                         switch (node.Identifier.Tag)
                         {
                             case Asn1Type.Integer:
-                            case Asn1Type.CharacterString:
                                 stringToReturn += $"{node.ReadContentAsBigInteger()}\n";
+                                break;
+                            case Asn1Type.CharacterString:
+                                stringToReturn += $"{Encoding.UTF8.GetString(node.RawValue)}\n";
                                 break;
                             case Asn1Type.OctetString:
                                 stringToReturn += $"{BitConverter.ToString(node.RawValue).Replace("-",string.Empty)}\n";
