@@ -28,31 +28,16 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.DataModel
         public static void SetAlarms(this IRepository<AlarmDto> repository, string uid, IEnumerable<AlarmType> detectorAlarms)
         {
             var alarms = detectorAlarms.ToList();
-            if (alarms.Contains(AlarmType.NotConfigured))
+            foreach (var type in new[] { AlarmType.NotConfigured, AlarmType.DisabledIO, AlarmType.FaultIO })
             {
-                repository.SetAlarm(uid, AlarmType.NotConfigured);
-            }
-            else
-            {
-                repository.CloseAlarm(uid, AlarmType.NotConfigured);
-            }
-
-            if (alarms.Contains(AlarmType.DisabledIO))
-            {
-                repository.SetAlarm(uid, AlarmType.DisabledIO);
-            }
-            else
-            {
-                repository.CloseAlarm(uid, AlarmType.DisabledIO);
-            }
-
-            if (alarms.Contains(AlarmType.FaultIO))
-            {
-                repository.SetAlarm(uid, AlarmType.FaultIO);
-            }
-            else
-            {
-                repository.CloseAlarm(uid, AlarmType.FaultIO);
+                if (alarms.Contains(type))
+                {
+                    repository.SetAlarm(uid, type);
+                }
+                else
+                {
+                    repository.CloseAlarm(uid, type);
+                }
             }
         }
 
