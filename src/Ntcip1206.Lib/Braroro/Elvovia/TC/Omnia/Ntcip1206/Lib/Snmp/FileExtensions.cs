@@ -28,7 +28,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                 // content and the reads below run past it.
                 while (reader.CurrentNode.NodeType != Asn1NodeType.EndOfContent)
                 {
-                    var t = reader.CurrentNode.RawValue;
                     var node = reader.Read(true);
                     if (node.Identifier.Tag == Asn1Type.OBJECTIDENTIFIER)
                     {
@@ -148,8 +147,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                         // of 0 yields null. The bytes come back as hyphenated hex text from
                         // BitConverter.
                         helper.ReadByte();
-                        var lenght = helper.ReadByte();
-                        return lenght > 0 ? BitConverter.ToString(helper.ReadBytes(lenght), 0, lenght) : null;
+                        var length = helper.ReadByte();
+                        return length > 0 ? BitConverter.ToString(helper.ReadBytes(length), 0, length) : null;
                     default:
                         // A multiple parameter is a one-byte count followed by that many numbers
                         // of the same type.
@@ -234,9 +233,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
         /// </summary>
         private static DateTime GetDateTime(this byte[] rawData, int index = 0)
         {
-            var unixtTime = GetNumber(rawData, Constants.Lenght(ParamType.DateTime), index);
-            var utcDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return utcDateTime.AddSeconds(unixtTime);
+            var unixTime = GetNumber(rawData, Constants.Lenght(ParamType.DateTime), index);
+            return DateTime.UnixEpoch.AddSeconds(unixTime);
         }
     }
 }

@@ -220,7 +220,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
 				CreatePdu(PduType.GetNextRequest);
 				AddVariable((props[0].GetCustomAttribute(typeof(ObjectIdentifierAttribute)) as ObjectIdentifierAttribute).Oid ?? "");
 
-				var resultNext = (Dictionary<string, object>)GetNext();
+				var resultNext = GetNext();
 				if (resultNext == null) return finalList;
 				var keyResult = resultNext.First().Key.Split('.');
 				// Kept with its trailing dot; one-index tables leave lastValue empty.
@@ -242,7 +242,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
 					ClearVariable();
 					// The row OID is the column OID, then the first index if any, then the row number i.
 					AddVariable($"{(prop.GetCustomAttribute(typeof(ObjectIdentifierAttribute)) as ObjectIdentifierAttribute).Oid}.{lastValue}{i}");
-					var result = (Dictionary<string, object>)Get();
+					var result = Get();
 
 					// If all retries return null, the rows read so far are returned.
 					if (result == null) return finalList;
@@ -523,7 +523,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             // Entries are filtered after reading, so fewer than 5 files can be returned even when
             // more are pending on the device.
             return list
-                .Where(t => t.dcmFDSDownloadFlag != 1 && t.dcmFDSDownloadFlag != 255).ToList()
+                .Where(t => t.dcmFDSDownloadFlag != 1 && t.dcmFDSDownloadFlag != 255)
                 .Select(t => new BasicFileInfo
                 {
                     FilePath = t.dcmFDSFileName,
@@ -549,25 +549,25 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                 var splitted = item.Key.Split('.');
                 // For example, with numIndexes 1, "a.b.2.5" gives the row key "5" and the column
                 // "a.b.2".
-                var toAdd = string.Join('.', splitted.TakeLast(numIndexes));
-                if (!result.ContainsKey(toAdd))
+                var rowKey = string.Join('.', splitted.TakeLast(numIndexes));
+                if (!result.ContainsKey(rowKey))
                 {
-                    result[toAdd] = new List<Tuple<string, object>>();
+                    result[rowKey] = new List<Tuple<string, object>>();
 
                     // Every cell whose OID ends with the row key as whole components is collected
                     // on the first visit to that key. Later cells of the same row are skipped by
                     // the ContainsKey check.
-                    var toAssign = walkResult
-                        .Where(x => x.Key.EndsWith("." + toAdd))
+                    var rowCells = walkResult
+                        .Where(x => x.Key.EndsWith("." + rowKey))
                         .Select(x => new { x.Key, x.Value })
                         .ToList();
 
-                    foreach (var item2 in toAssign)
+                    foreach (var cell in rowCells)
                     {
-                        var splitted2 = item2.Key.Split('.');
-                        result[toAdd]
-                            .Add(new Tuple<string, object>(string.Join('.', splitted2.Take(splitted2.Count() - numIndexes)),
-                                item2.Value));
+                        var splittedCell = cell.Key.Split('.');
+                        result[rowKey]
+                            .Add(new Tuple<string, object>(string.Join('.', splittedCell.Take(splittedCell.Count() - numIndexes)),
+                                cell.Value));
                     }
                 }
 
@@ -587,23 +587,23 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             foreach (var item in walkResult)
             {
                 var splitted = item.Key.Split('.');
-                var toAdd = string.Join('.', splitted.Take(splitted.Count() - numIndexes));
-                if (!result.ContainsKey(toAdd))
+                var columnOid = string.Join('.', splitted.Take(splitted.Count() - numIndexes));
+                if (!result.ContainsKey(columnOid))
                 {
-                    result[toAdd] = new List<Tuple<string, object>>();
+                    result[columnOid] = new List<Tuple<string, object>>();
 
                     // Cells are matched by OID prefix, so a column collects every key that starts
                     // with that column OID as whole components.
-                    var toAssign = walkResult
-                        .Where(x => x.Key.StartsWith(toAdd + "."))
+                    var columnCells = walkResult
+                        .Where(x => x.Key.StartsWith(columnOid + "."))
                         .Select(x => new { x.Key, x.Value })
                         .ToList();
 
-                    foreach (var item2 in toAssign)
+                    foreach (var cell in columnCells)
                     {
-                        result[toAdd]
-                            .Add(new Tuple<string, object>(item2.Key,
-                                item2.Value));
+                        result[columnOid]
+                            .Add(new Tuple<string, object>(cell.Key,
+                                cell.Value));
                     }
                 }
             }
