@@ -60,17 +60,17 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             foreach (var el in walkResult)
             {
                 var strings = el.Key.Split('.');
-                var toAdd = string.Join('.', strings.TakeLast(numIndexes));
+                var rowKey = string.Join('.', strings.TakeLast(numIndexes));
                 // Each row is built only once, on the first key that carries its index. Later keys
                 // with the same index are skipped.
-                if (!result.ContainsKey(toAdd))
+                if (!result.ContainsKey(rowKey))
                 {
-                    result[toAdd] = new List<Tuple<string, object>>();
+                    result[rowKey] = new List<Tuple<string, object>>();
                     // This matches the row index as whole trailing components, so the whole walk is
                     // scanned again for every new row.
-                    foreach (var arr in walkResult
+                    foreach (var cell in walkResult
                         .Where(x =>
-                            x.Key.EndsWith("." + toAdd))
+                            x.Key.EndsWith("." + rowKey))
                         .Select(x => new
                         {
                             x.Key,
@@ -81,9 +81,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                         // The column OID is what is left after dropping the trailing index
                         // components. GetTable(configuration, type) compares it with
                         // ObjectIdentifier values.
-                        var withoutIndexes = arr.Key.Split('.');
-                        result[toAdd].Add(new Tuple<string, object>(
-                            string.Join('.', withoutIndexes.Take(withoutIndexes.Count() - numIndexes)), arr.Value));
+                        var withoutIndexes = cell.Key.Split('.');
+                        result[rowKey].Add(new Tuple<string, object>(
+                            string.Join('.', withoutIndexes.Take(withoutIndexes.Count() - numIndexes)), cell.Value));
                     }
                 }
             }
@@ -100,13 +100,13 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             foreach (var el in walkResult)
             {
                 var strings = el.Key.Split('.');
-                var toAdd = string.Join('.', strings.Take(strings.Count() - numIndexes));
-                if (!result.ContainsKey(toAdd))
+                var columnOid = string.Join('.', strings.Take(strings.Count() - numIndexes));
+                if (!result.ContainsKey(columnOid))
                 {
-                    result[toAdd] = new List<Tuple<string, object>>();
-                    foreach (var arr in walkResult
+                    result[columnOid] = new List<Tuple<string, object>>();
+                    foreach (var cell in walkResult
                         .Where(x =>
-                            x.Key.StartsWith(toAdd + "."))
+                            x.Key.StartsWith(columnOid + "."))
                         .Select(x => new
                         {
                             x.Key,
@@ -114,7 +114,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
                         })
                         .ToList())
                     {
-                        result[toAdd].Add(new Tuple<string, object>(arr.Key, arr.Value));
+                        result[columnOid].Add(new Tuple<string, object>(cell.Key, cell.Value));
                     }
                 }
             }
@@ -213,7 +213,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             // The type must carry TableObjectIdentifierAttribute. If it does not, the cast below
             // gives null and reading NumIndexes throws.
             var attributes = type.GetCustomAttributes().FirstOrDefault(t => t is TableObjectIdentifierAttribute);
-            var oid = ((TableObjectIdentifierAttribute)attributes).Oid;
             var numIndexes = ((TableObjectIdentifierAttribute)attributes).NumIndexes;
             SetConfig(configuration);
             CreateRequest();
@@ -301,7 +300,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             Type type, int numRows, int lastIndex, string[] propertiesToGet)
         {
             var attributes = type.GetCustomAttributes().FirstOrDefault(t => t is TableObjectIdentifierAttribute);
-            var oid = ((TableObjectIdentifierAttribute) attributes).Oid;
             var numIndexes = ((TableObjectIdentifierAttribute) attributes).NumIndexes;
             var properties = type.GetProperties().Where(prop => prop.IsDefined(typeof(ObjectIdentifierAttribute), false))
                 .ToList();
@@ -386,7 +384,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             Type type, int numRows, string[] propertiesToGet)
         {
             var attributes = type.GetCustomAttributes().FirstOrDefault(t => t is TableObjectIdentifierAttribute);
-            var oid = ((TableObjectIdentifierAttribute) attributes).Oid;
             var numIndexes = ((TableObjectIdentifierAttribute) attributes).NumIndexes;
             SetConfig(configuration);
             CreateRequest();
@@ -607,7 +604,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp
             
             // Rows whose download flag is 1, or 255 as SetFileDownloaded writes by default, are
             // dropped. Index keeps the row key, which SetFileDownloaded can use.
-            return result.ToList().Where(t => (t as DcmFileDirStrucTable).dcmFDSDownloadFlag != 1 && (t as DcmFileDirStrucTable).dcmFDSDownloadFlag != 255).Select(t => new BasicFileInfo
+            return result.Where(t => (t as DcmFileDirStrucTable).dcmFDSDownloadFlag != 1 && (t as DcmFileDirStrucTable).dcmFDSDownloadFlag != 255).Select(t => new BasicFileInfo
             {
                 FilePath = (t as DcmFileDirStrucTable).dcmFDSFileName,
                 UnixTimeStamp = (t as DcmFileDirStrucTable).dcmFDSStartTime,

@@ -32,8 +32,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Utility
         }
         private DateTime FromUnixTime(long unixTime)
         {
-            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return epoch.AddSeconds(unixTime);
+            return DateTime.UnixEpoch.AddSeconds(unixTime);
         }
 
         public string GetDecodedBERFileAsString(byte[] fileByte)
@@ -42,29 +41,27 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Utility
             using (var stream = new MemoryStream(fileByte))
             using (BerReader reader = new BerReader(stream, false))
             {
-                var list = new List<InternalNode>();
-                int identation = 0;
+                int indentation = 0;
                 while (reader.CurrentNode.NodeType != Asn1NodeType.DocumentEnd)
                 {
-                    var prevNode = reader.CurrentNode.RawValue;
                     var node = reader.Read(true);
                     if (node.NodeType == Asn1NodeType.BeginSequence)
                     {
-                        for (int i = 0; i < identation; i++)
+                        for (int i = 0; i < indentation; i++)
                         {
                             stringToReturn += "\t";
                         }
                         stringToReturn += $"{node.Identifier.Tag}\n";
-                        identation++;
+                        indentation++;
                     }
                     else if (node.NodeType == Asn1NodeType.EndOfSequence)
                     {
-                        identation--;
+                        indentation--;
                     }
 
                     if (node.NodeType == Asn1NodeType.Primitive)
                     {
-                        for (int i = 0; i < identation; i++)
+                        for (int i = 0; i < indentation; i++)
                         {
                             stringToReturn += "\t";
                         }
@@ -89,7 +86,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Utility
 
                         }
                     }
-                    list.Add(node);
                 }
 
                 return stringToReturn;
@@ -103,7 +99,6 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Utility
             {
                 while (reader.CurrentNode.NodeType != Asn1NodeType.DocumentEnd)
                 {
-                    var prevNode = reader.CurrentNode.RawValue;
                     var node = reader.Read(true);
 
 
@@ -111,8 +106,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Utility
                         break;
                 }
 
-                var node1 = reader.Read(true);
-                var node2 = reader.Read(true);
+                reader.Read(true);
+                reader.Read(true);
                 while (reader.CurrentNode.NodeType != Asn1NodeType.EndOfSequence)
                 {
                     var DspStudyNumNode = reader.Read(true);

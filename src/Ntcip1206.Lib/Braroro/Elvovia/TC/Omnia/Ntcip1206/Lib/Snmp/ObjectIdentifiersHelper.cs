@@ -8,7 +8,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp {
   public static class ObjectIdentifiersHelper {
 
     /// <summary>
-    /// The multiple occurrences oi ds.
+    /// The OIDs of the parameters that occur several times in one record.
     /// </summary>
     public static string[] MultipleOccurrencesOIDs = new string[] {
       "1.3.6.1.4.1.1206.4.2.9.1.21",
@@ -18,7 +18,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206.Lib.Snmp {
     };
 
     /// <summary>
-    /// The bytes lenghts.
+    /// The length in bytes of each parameter, by OID.
     /// </summary>
     public static Dictionary<string, int> BytesLenghts = new Dictionary<string, int>() {
       { "1.3.6.1.4.1.1206.4.2.6.3.6", 4 },
