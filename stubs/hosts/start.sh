@@ -21,4 +21,4 @@ echo $pids >"$run/device.pid"
 python3 stubs/hosts/central_server.py 18080 >"$run/central-server.log" 2>&1 &
 pids="$pids $!"
 trap 'kill $pids 2>/dev/null || true' EXIT
-dotnet run --project 002_Braroro/src/Ntcip1206Adapter.csproj
+dotnet run --project src/Ntcip1206Adapter/Ntcip1206Adapter.csproj
