@@ -299,7 +299,7 @@ namespace Ntcip1206.Tests
             };
             using var adapter = new Adapter(device, new[] { Adapter.Detector("DU1-1"), Adapter.Detector("DU2-1", 200), Adapter.Detector("DU3-1", 300, "other"), Adapter.Detector("DU1-9", 100, "other") }, units);
 
-            var mapping = Assert.Single(adapter.Service<IDetectorsCache>().GetNtcip1204DetectionUnitsMapping());
+            var mapping = Assert.Single(adapter.Service<IDetectorsCache>().GetNtcip1206DetectionUnitsMapping());
 
             Assert.Equal(Adapter.Unit, mapping.detectionUnit.Uid);
             Assert.Equal(new[] { "DU1-1" }, mapping.detectors.Select(d => d.ExternalId));
@@ -312,11 +312,11 @@ namespace Ntcip1206.Tests
             var detectors = new[] { Adapter.Detector("DU1-1") };
             using var adapter = new Adapter(device, detectors, Array.Empty<object>());
             var cache = adapter.Service<IDetectorsCache>();
-            Assert.Empty(cache.GetNtcip1204DetectionUnitsMapping());
+            Assert.Empty(cache.GetNtcip1206DetectionUnitsMapping());
 
             File.WriteAllText(Path.Combine(adapter.Folder, "statusmap.json"), JsonConvert.SerializeObject(detectors.Prepend(Adapter.UnitAsset(device, 100, "DU1", Adapter.Unit))));
 
-            Assert.Equal(Adapter.Unit, Assert.Single(cache.GetNtcip1204DetectionUnitsMapping()).detectionUnit.Uid);
+            Assert.Equal(Adapter.Unit, Assert.Single(cache.GetNtcip1206DetectionUnitsMapping()).detectionUnit.Uid);
         }
     }
 

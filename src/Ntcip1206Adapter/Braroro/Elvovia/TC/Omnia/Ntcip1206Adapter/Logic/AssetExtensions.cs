@@ -12,7 +12,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Logic
     public static class AssetExtensions
     {
         public static bool IsNtcip1206DetectionUnit(this Asset asset)
-            => asset.Parameters.Any(p => p.Key == ConstantsParameter.ProtocolKey && p.Value?.ToString() == ConstantsParameter.ParamPrococolValue);
+            => asset.Parameters.Any(p => p.Key == ConstantsParameter.ProtocolKey && p.Value?.ToString() == ConstantsParameter.ParamProtocolValue);
 
         public static List<string> GetFilesToBeDownloaded(this Asset detectionUnit)
         {
@@ -30,23 +30,21 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Logic
             // The path parameter must contain a "{date:FORMAT}" token. The first "}" in the path
             // ends it, and FORMAT is applied to each candidate time.
             var dateMatch = Regex.Match(filePath, "{date:");
-            var dateMatch2 = Regex.Match(filePath, "}");
-            var fullDateString = filePath.Substring(dateMatch.Index, dateMatch2.Index + 1 - dateMatch.Index);
-            var filePathDateFormat = filePath.Substring(dateMatch.Index + ("{date:").Length, dateMatch2.Index - (dateMatch.Index + ("{date:").Length));
-            DateTime cicle0 = default;
-            var now = Clock.Now;
+            var dateEndMatch = Regex.Match(filePath, "}");
+            var fullDateString = filePath.Substring(dateMatch.Index, dateEndMatch.Index + 1 - dateMatch.Index);
+            var filePathDateFormat = filePath.Substring(dateMatch.Index + ("{date:").Length, dateEndMatch.Index - (dateMatch.Index + ("{date:").Length));
             // Rounds the local time to the aggregation period in minutes, then steps back one
             // period, so the newest candidate is the last completed file.
-            now = now.ToLocalTime().RoundToPeriod(aggregationPeriod * 60);
-            cicle0 = now.AddMinutes(-aggregationPeriod);
+            var now = Clock.Now.ToLocalTime().RoundToPeriod(aggregationPeriod * 60);
+            var cycle = now.AddMinutes(-aggregationPeriod);
             #endregion
 
             // Builds three candidate paths, newest first, each one aggregation period earlier.
             // Example: a 15-minute period at 10:00 gives 09:45, 09:30 and 09:15.
             for (int i = 0; i < 3; i++)
             {
-                filePaths.Add(filePath.Replace(fullDateString, cicle0.ToString(filePathDateFormat)));
-                cicle0 = cicle0.AddMinutes(-aggregationPeriod);
+                filePaths.Add(filePath.Replace(fullDateString, cycle.ToString(filePathDateFormat)));
+                cycle = cycle.AddMinutes(-aggregationPeriod);
             }
 
             return filePaths;

@@ -19,7 +19,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Logic
         /// <summary>
         /// An asset is treated as this protocol when PROTOCOL_TYPE has this value.
         /// </summary>
-        public const string ParamPrococolValue = "NTCIP_1206";
+        public const string ParamProtocolValue = "NTCIP_1206";
 
         public const string ParamDU = "detectionunitid";
         public const string ParamPlate = "Vehicle plate";

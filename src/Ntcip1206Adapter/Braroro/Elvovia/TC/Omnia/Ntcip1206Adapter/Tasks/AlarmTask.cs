@@ -55,7 +55,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks {
             // previous run are picked up.
             detectorsCache.LoadDetectionUnits();
 
-            var detectionUnitsMapping = detectorsCache.GetNtcip1204DetectionUnitsMapping();
+            var detectionUnitsMapping = detectorsCache.GetNtcip1206DetectionUnitsMapping();
 
             Logger.Info($"Retrieved {detectionUnitsMapping.Length} detection units from StatusMap.");
 

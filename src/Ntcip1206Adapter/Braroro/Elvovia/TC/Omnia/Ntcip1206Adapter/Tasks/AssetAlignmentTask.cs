@@ -60,7 +60,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             // the last run.
             detectorsCache.LoadDetectionUnits();
 
-            var mappings = detectorsCache.GetNtcip1204DetectionUnitsMapping();
+            var mappings = detectorsCache.GetNtcip1206DetectionUnitsMapping();
 
             Logger.Info($"Retrieved {mappings.Length} detection units from cache.");
 
@@ -71,11 +71,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             // parallel callers.
             Parallel.ForEach(mappings, mapping =>
             {
-                AlingAsset(mapping.detectionUnit, mapping.clientConfiguration, mapping.detectors);
+                AlignAsset(mapping.detectionUnit, mapping.clientConfiguration, mapping.detectors);
             });
         }
 
-        private void AlingAsset(Asset detectionUnit, ISnmpClientConfiguration clientConfiguration, Asset[] detectors)
+        private void AlignAsset(Asset detectionUnit, ISnmpClientConfiguration clientConfiguration, Asset[] detectors)
         {
             var detectionUnitPrefix = $"DU {detectionUnit.Uid} |";
             // Any failure is contained per unit so one unreachable device does not stop alignment

@@ -54,7 +54,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         protected override void OnTimerElapsed(object state) {
             detectorsCache.LoadDetectionUnits();
 
-            var units = detectorsCache.GetNtcip1204DetectionUnitsMapping();
+            var units = detectorsCache.GetNtcip1206DetectionUnitsMapping();
 
             Logger.Info($"Retrieved {units.Length} detection units. Sending alarms and diagnostic statuses.");
 
@@ -74,8 +74,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 var client = dependencyResolver.ResolveSnmpClientNtcip(dmcConnection);
 
                 // Both tables must be read; if either read fails the unit and all its detectors
-                // are reported Down and routeException carries the reason from the failing read.
-                if (client.TryGetTable(out List<DcmLogicalIOArrayMapTable> dcmLogical, out var routeException) && client.TryGetTable(out List<DcmPhysicalLogicalMapTable> dcmPhysical, out routeException)) {
+                // are reported Down and readException carries the reason from the failing read.
+                if (client.TryGetTable(out List<DcmLogicalIOArrayMapTable> dcmLogical, out var readException) && client.TryGetTable(out List<DcmPhysicalLogicalMapTable> dcmPhysical, out readException)) {
                     // This query is lazy, so GetAlarm runs again for each of the two enumerations
                     // below; its result must not depend on being called once.
                     var detectorsAlarms = detectors
@@ -87,7 +87,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                     alarmDb.CloseAlarm(du.Uid, AlarmType.NotReachable);
                     alarmDb.SetAlarms(du.Uid, detectorsAlarms.Select(a => a.Alarm));
                 } else {
-                    Logger.Warn(prefix + "Dcm Map table not found or device not reachable - sending DOWN to detection unit and all its detectors. " + routeException.Message);
+                    Logger.Warn(prefix + "Dcm Map table not found or device not reachable - sending DOWN to detection unit and all its detectors. " + readException.Message);
                     Send(du.Uid, WellKnownDetectionUnitStatusType.Down, detectors.Select(a => (a.Uid, WellKnownTrafficDetectorStatusType.Down)));
                     alarmDb.SetAlarm(du.Uid, AlarmType.NotReachable);
                 }

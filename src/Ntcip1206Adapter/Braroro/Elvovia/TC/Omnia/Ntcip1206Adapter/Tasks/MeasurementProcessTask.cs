@@ -77,7 +77,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 return;
             }
 
-            var dus = this.detectorsCache.GetNtcip1204DetectionUnitsMapping();
+            var dus = this.detectorsCache.GetNtcip1206DetectionUnitsMapping();
 
             Logger.Info($"Retrieved {dus.Length} detection units from StatusMap");
 
@@ -255,7 +255,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 {
                     double count = 0;
                     double speed = 0;
-                    double weigth = 0;
+                    double weight = 0;
                     var sampleTime = time;
                     var pvrMeasure = group.Where(m => m.Class == index).ToList();
                     // Classes with no measures still get an entry, with count, speed and weight
@@ -265,7 +265,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                         sampleTime = pvrMeasure.FirstOrDefault().EndTime;
                         count = pvrMeasure.Count;
                         speed = Math.Round(pvrMeasure.Select(m => m.Speed).Average() * 0.036, 2, MidpointRounding.AwayFromZero);
-                        weigth = Math.Round(pvrMeasure.Select(m => m.TotalGrossWeight).Average(), 2, MidpointRounding.AwayFromZero);
+                        weight = Math.Round(pvrMeasure.Select(m => m.TotalGrossWeight).Average(), 2, MidpointRounding.AwayFromZero);
                     }
 
                     classifications.Add(new MeasurementClassificationData
@@ -275,7 +275,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                         {
                             this.NewSample(sampleTime, SampleType.VehicleCount, count),
                             this.NewSample(sampleTime, SampleType.Speed, speed),
-                            this.NewSample(sampleTime, SampleType.Weight50ElementAvg, weigth),
+                            this.NewSample(sampleTime, SampleType.Weight50ElementAvg, weight),
                         },
                     });
                 }

@@ -32,7 +32,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
         private readonly ConcurrentDictionary<string, List<BinFiltersConfiguration>> binsFilterConfigurations = new ConcurrentDictionary<string, List<BinFiltersConfiguration>>();
 
-        private readonly ConcurrentDictionary<string, Dictionary<int, string[]>> hostToPvtStudyConfigTable = new ConcurrentDictionary<string, Dictionary<int, string[]>>();
+        private readonly ConcurrentDictionary<string, Dictionary<int, string[]>> hostToPvrStudyConfigTable = new ConcurrentDictionary<string, Dictionary<int, string[]>>();
         private readonly IMeasurementReadTaskConfig config;
         private readonly IDetectorsCache detectorsCache;
 
@@ -64,7 +64,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             // next run.
             detectorsCache.LoadDetectionUnits();
 
-            var detectors = detectorsCache.GetNtcip1204DetectionUnitsMapping();
+            var detectors = detectorsCache.GetNtcip1206DetectionUnitsMapping();
             Logger.Info($"Retrieved {detectors.Length} detection units from StatusMap");
 
             if (!detectors.Any())
@@ -103,17 +103,17 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
                 foreach (var file in filesInFolder)
                 {
-                    var logPreamble2 = $"{logPreamble} | {file} | ";
+                    var fileLogPreamble = $"{logPreamble} | {file} | ";
 
                     if (!ftpClient.TryDownload(file, out var downloadedFile, out var exception))
                     {
-                        Logger.Warn($"{logPreamble2}Can't download file from host {ftpConnection.Url}: {exception.Message}");
+                        Logger.Warn($"{fileLogPreamble}Can't download file from host {ftpConnection.Url}: {exception.Message}");
                         continue;
                     }
 
                     if (!downloadedFile.TryDecodeBerFile(out var dmcTable, out exception))
                     {
-                        Logger.Warn($"{logPreamble2}Unable to decode Ber file: {exception?.Message}");
+                        Logger.Warn($"{fileLogPreamble}Unable to decode Ber file: {exception?.Message}");
                         continue;
                     }
 
@@ -128,19 +128,19 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                     {
                         // A failing file is logged and skipped; the next files are still
                         // processed.
-                        Logger.Warn($"{logPreamble2}Error while read measures from raw data", exception);
+                        Logger.Warn($"{fileLogPreamble}Error while read measures from raw data", exception);
                         continue;
 
                     }
 
                     if (!measures.Any())
                     {
-                        Logger.Info($"{logPreamble2}No measures have been imported");
+                        Logger.Info($"{fileLogPreamble}No measures have been imported");
                         continue;
 
                     }
 
-                    Logger.Info($"{logPreamble2}A total of {measures.Count} measures have been retrieved - saving on local DB");
+                    Logger.Info($"{fileLogPreamble}A total of {measures.Count} measures have been retrieved - saving on local DB");
                     repository.AddRange(measures);
                 }
             }
@@ -219,7 +219,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             }
         }
 
-        private int[] GetDesideredBinnedStudyNum(ISnmpClientConfiguration dmcConnection, ISnmpClientNtcip1206 snmpClient)
+        private int[] GetDesiredBinnedStudyNum(ISnmpClientConfiguration dmcConnection, ISnmpClientNtcip1206 snmpClient)
         {
             var logPreamble = "Device " + dmcConnection.Host + " |";
             // Filters are read over SNMP once per host and kept for the life of the task; device
@@ -255,23 +255,23 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                     // array filters plus length filters wanted; any filter number missing from
                     // that study then rejects it.
                     if (dcmBinTable.Where(s => s.dcmBSCStudyNum == studyNum).Count() != x.dcmIOAMArrNum.Length + x.dcmVehicleLength.Length) continue;
-                    var exists = false;
+                    var missing = false;
                     foreach (var arrayNumFilter in x.dcmIOAMArrNum)
                     {
                         if (!dcmBinTable.Any(s => s.dcmBSCFilterNum == arrayNumFilter &&
-                                                 s.dcmBSCStudyNum == studyNum)) exists = true;
+                                                 s.dcmBSCStudyNum == studyNum)) missing = true;
                     }
 
-                    if (exists) continue;
+                    if (missing) continue;
 
                     foreach (var dcmVehicleLengthFilter in x.dcmVehicleLength)
                     {
                         if (!dcmBinTable.Any(s => s.dcmBSCFilterNum == dcmVehicleLengthFilter &&
                                                  s.dcmBSCStudyNum == studyNum))
-                            exists = true;
+                            missing = true;
                     }
 
-                    if (exists) continue;
+                    if (missing) continue;
 
                     // The match is written back into the cached filter object, so later calls for
                     // this host skip the table scan through the all-nonzero check above.
@@ -297,9 +297,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         {
             var logPreamble = "DU " + detectionUnit.Uid + " | ";
 
-            var studySelecteds = GetDesideredBinnedStudyNum(dmcConnection, snmpClient);
+            var selectedStudyNums = GetDesiredBinnedStudyNum(dmcConnection, snmpClient);
 
-            if (studySelecteds == null || !studySelecteds.Contains(row.StudyNum))
+            if (selectedStudyNums == null || !selectedStudyNums.Contains(row.StudyNum))
             {
                 return null;
             }
@@ -369,7 +369,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
 
             // Study parameters are cached per host on first use and grouped by study number,
             // keeping each study's parameter order for decoding.
-            var studyConfigs = hostToPvtStudyConfigTable.GetOrAdd(dmcConnection.Host, key => client.GetStudyParameters().GroupBy(a => a.dcmPSCStudtNum).ToDictionary(g => g.Key, g => g.Select(a => a.dcmPvrParam).ToArray()));
+            var studyConfigs = hostToPvrStudyConfigTable.GetOrAdd(dmcConnection.Host, key => client.GetStudyParameters().GroupBy(a => a.dcmPSCStudtNum).ToDictionary(g => g.Key, g => g.Select(a => a.dcmPvrParam).ToArray()));
 
             if (!studyConfigs.ContainsKey(row.StudyNum))
             {

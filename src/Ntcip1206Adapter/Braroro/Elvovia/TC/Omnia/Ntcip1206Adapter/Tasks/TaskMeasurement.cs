@@ -54,7 +54,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         private readonly bool notAggregatedData;
         private readonly List<MeasurementDB> measurementsCache = new List<MeasurementDB>();
         private readonly DateTime[] PeriodToConsider = new DateTime[2] { DateTime.MinValue, DateTime.MinValue };
-        private readonly ConcurrentDictionary<string, List<BaseTable>> hostToPVTStudyConfigTable = new ConcurrentDictionary<string, List<BaseTable>>();
+        private readonly ConcurrentDictionary<string, List<BaseTable>> hostToPVRStudyConfigTable = new ConcurrentDictionary<string, List<BaseTable>>();
         private readonly IAssetRetrieveService assetRetrieveService;
         private readonly IAlarmService operationalAlarmService;
         private readonly int maxNumClasses = 6;
@@ -635,10 +635,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                                     {
                                         #region Check desired bins configuration
                                         // Filter configuration is fetched over SNMP once per host
-                                        // and then reused. GetDesideredBinnedStudyNum needs it to
+                                        // and then reused. GetDesiredBinnedStudyNum needs it to
                                         // be present.
                                         GetBinsFilterConfigurations(timerIndex, item.Value);
-                                        int[] studyNums = GetDesideredBinnedStudyNum(timerIndex, item.Value);
+                                        int[] studyNums = GetDesiredBinnedStudyNum(timerIndex, item.Value);
                                         if (studyNums != null && studyNums.Contains(element.dcmDSStudyNum))
                                         {
                                             decodedMeasures.AddRange(GetBinnedDecodedMeasures(detectionUnit, item.Value, element, element.dcmDSStudyNum, studyType));
@@ -779,12 +779,12 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             return Ntcip1206FilesOrderingDescending.Value.ToString() == "Descending";   // true in Descending order, false in Ascending order
         }
 
-        private int[] GetDesideredBinnedStudyNum(int timerIndex, ISnmpClientConfiguration configuration)
+        private int[] GetDesiredBinnedStudyNum(int timerIndex, ISnmpClientConfiguration configuration)
         {
             var binFiltersConfiguration = binsFilterConfigurations.Where(d => d.IPAddress == configuration.Host).ToList();
             if (!binFiltersConfiguration.Any())
             {
-                Logger.Warn("GetDesideredBinnedStudyNum - Device " + configuration.Host + " not found in bins configuration");
+                Logger.Warn("GetDesiredBinnedStudyNum - Device " + configuration.Host + " not found in bins configuration");
                 return null;
             }
 
@@ -837,7 +837,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 // is skipped on this pass.
                 if (binFilterConfigurationTable.studyNum == 0)
                 {
-                    Logger.Warn("GetDesideredBinnedStudyNum - Device " + configuration.Host + " - Desired study not found in table DcmBinSCTable");
+                    Logger.Warn("GetDesiredBinnedStudyNum - Device " + configuration.Host + " - Desired study not found in table DcmBinSCTable");
                     return null;
                 }
                 else
@@ -904,14 +904,14 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
             #region Retrieving PVR Configuration
             // The PVR study configuration is read once per host and cached for the life of the
             // task. The timers share the cache, so it is a concurrent dictionary.
-            if (!hostToPVTStudyConfigTable.ContainsKey(configuration.Host))
+            if (!hostToPVRStudyConfigTable.ContainsKey(configuration.Host))
             {
-                hostToPVTStudyConfigTable.TryAdd(configuration.Host,
+                hostToPVRStudyConfigTable.TryAdd(configuration.Host,
                     snmpClients[timerIndex].GetTable(configuration, typeof(DcmPvrStudyConfigTable), 1000, "dcmPSCStudtNum", "dcmPvrParam"));
             }
             #endregion
             IFileUtility fileUtility = new FileUtility();
-            var dcmPVRTables = hostToPVTStudyConfigTable[configuration.Host].Cast<DcmPvrStudyConfigTable>().ToList();
+            var dcmPVRTables = hostToPVRStudyConfigTable[configuration.Host].Cast<DcmPvrStudyConfigTable>().ToList();
             var decodedRecords = fileUtility.GetDataDecoding(dcmPVRTables, dcmDataStructureTable);
 
             List<MeasurementDB> measurements = new List<MeasurementDB>();

@@ -54,11 +54,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
             this.config = config ?? throw new ArgumentNullException(nameof(config));
         }
 
-        public Asset GetDetectorUnit(string ipAddress)
+        public Asset GetDetectorUnit(string id)
         {
             // Keys are the asset Id rendered as text, so the argument must match that form to be
             // found. An unknown key gives null.
-            if (!DetectionUnits.TryGetValue(ipAddress, out Asset unit))
+            if (!DetectionUnits.TryGetValue(id, out Asset unit))
             {
                 return null;
             }
@@ -100,9 +100,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
             {
                 // Every loaded unit has an entry, possibly an empty array. The result is a copy,
                 // so callers may modify it freely.
-                if (TrafficDetectors.TryGetValue(detectionUnitId, out Asset[] detetectors))
+                if (TrafficDetectors.TryGetValue(detectionUnitId, out Asset[] detectors))
                 {
-                    return detetectors.ToList();
+                    return detectors.ToList();
                 }
 
                 return new List<Asset>();
@@ -179,7 +179,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
         /// - Array of associated detectors for detection unit
         /// </summary>
         /// <returns></returns>
-        public (Asset detectionUnit, FtpConnection ftpConnection, SnmpClientConfiguration clientConfiguration, Asset[] detectors)[] GetNtcip1204DetectionUnitsMapping()
+        public (Asset detectionUnit, FtpConnection ftpConnection, SnmpClientConfiguration clientConfiguration, Asset[] detectors)[] GetNtcip1206DetectionUnitsMapping()
         {
             lock (lockObj)
             {
@@ -198,7 +198,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
                     };
                     // The host comes from the IP_ADDRESS parameter and the port from SNMP. The
                     // version is always Two, whatever the unit's parameters say.
-                    var snmpResp = new SnmpClientConfiguration()
+                    var snmpConfig = new SnmpClientConfiguration()
                     {
                         Host = unit.Parameters.FirstOrDefault(p => p.Key == "IP_ADDRESS" && p.Value != null)?.Value.ToString() ?? string.Empty,
                         Port = int.TryParse(unit.Parameters.FirstOrDefault(p => p.Key == "SNMP" && p.Value != null)?.Value.ToString(), out int snmpPort) ? snmpPort : 0,
@@ -209,7 +209,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
                     // Units without detectors get an empty array here, and the filter below drops
                     // them. Only units that have at least one detector are returned.
                     Asset[] detectors = TrafficDetectors.TryGetValue(unit.Id, out Asset[] dets) ? dets : new Asset[] { };
-                    return (unit, ftpConn, snmpResp, detectors);
+                    return (unit, ftpConn, snmpConfig, detectors);
                 })
                 .Where(mapping => mapping.detectors.Any()).ToArray();
             }
@@ -232,8 +232,8 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
 
                 try
                 {
-                    var SystemUid = config.SystemUID.ToLower();
-                    Logger.Info($"config.SystemUID.ToLower(): {SystemUid}");
+                    var systemUid = config.SystemUID.ToLower();
+                    Logger.Info($"config.SystemUID.ToLower(): {systemUid}");
                     // Assets with an empty SystemUid are excluded before comparing, which keeps
                     // the later ToLower calls on non-null values.
                     List<Asset> detectionUnitList = statusMap.Asset.GetAll(AssetType.TrafficDetectionUnit).Where(x => (!string.IsNullOrEmpty(x.SystemUid) && x.SystemUid.ToLower() == config.SystemUID.ToLower())).ToList();

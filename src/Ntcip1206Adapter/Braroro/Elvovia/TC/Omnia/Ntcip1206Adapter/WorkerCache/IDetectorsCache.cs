@@ -19,10 +19,10 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
         /// </summary>
         Asset GetDetectionUnitByExternalId(string externalId);
         Asset GetDetectorUnitById(int Id);
-        Asset GetDetectorUnit(string ipAddress);
+        Asset GetDetectorUnit(string id);
 
-        //get N4204 detection units mapping
-        (Asset detectionUnit, FtpConnection ftpConnection, SnmpClientConfiguration clientConfiguration, Asset[] detectors)[] GetNtcip1204DetectionUnitsMapping();
+        //get NTCIP 1206 detection units mapping
+        (Asset detectionUnit, FtpConnection ftpConnection, SnmpClientConfiguration clientConfiguration, Asset[] detectors)[] GetNtcip1206DetectionUnitsMapping();
 
         List<Asset> GetAllAssets();
 
