@@ -127,7 +127,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks {
             // plate" parameter are left out.
             var plates = currentAlarms
                 .Where(a => !a.Acknowledged && a.Description == OperationalAlarmType.NotWimLane.Description())
-                .Select(a => a.GetParameter("Vehicle plate"))
+                .Select(a => a.GetParameter(ConstantsParameter.ParamPlate))
                 .Where(a => a != null)
                 .ToHashSet();
 
@@ -136,11 +136,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks {
             return operationalAlarms
                 .Where(a => !plates.Contains(a.VehicleId))
                 .Select(a => new Alarm {
-                    Code = "Violation detected",
+                    Code = ConstantsParameter.ViolationCode,
                     Description = OperationalAlarmType.NotWimLane.Description(),
                     StartTime = a.Timestamp.ToStringAlarm(),
                     AlarmParameters = new List<AlarmParameter> {
-                        new AlarmParameter("Vehicle plate", a.VehicleId)
+                        new AlarmParameter(ConstantsParameter.ParamPlate, a.VehicleId)
                     }
                 }).ToArray();
         }

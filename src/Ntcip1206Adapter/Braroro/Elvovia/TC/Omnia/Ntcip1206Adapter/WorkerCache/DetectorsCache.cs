@@ -166,7 +166,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
                 // Every unit appears as a key, even one with no detectors. Detectors are
                 // re-matched by their "detectionunitid" parameter, case-insensitive on the key,
                 // rather than taken from the TrafficDetectors grouping.
-                return DetectionUnits.ToDictionary(du => du.Key, du => TrafficDetectors.Values.SelectMany(td => td).Where(td => td.Parameters.Any(p => p.Key.ToLower() is "detectionunitid" && p.Value != null && int.TryParse(p.Value.ToString(), out int duid) && duid == int.Parse(du.Key))).ToArray());
+                return DetectionUnits.ToDictionary(du => du.Key, du => TrafficDetectors.Values.SelectMany(td => td).Where(td => td.Parameters.Any(p => p.Key.ToLower() is ConstantsParameter.ParamDU && p.Value != null && int.TryParse(p.Value.ToString(), out int duid) && duid == int.Parse(du.Key))).ToArray());
             }
         }
 
@@ -191,18 +191,18 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
                     // port yields 0.
                     FtpConnection ftpConn = new FtpConnection
                     {
-                        Url = unit.Parameters.FirstOrDefault(p => p.Key == "FTP_ADDRESS" && p.Value != null)?.Value.ToString() ?? string.Empty,
-                        Username = unit.Parameters.FirstOrDefault(p => p.Key == "FTP_USERNAME" && p.Value != null)?.Value.ToString() ?? string.Empty,
-                        Password = unit.Parameters.FirstOrDefault(p => p.Key == "FTP_PASSWORD" && p.Value != null)?.Value.ToString() ?? string.Empty,
-                        Port = int.TryParse(unit.Parameters.FirstOrDefault(p => p.Key == "FTP_PORT" && p.Value != null)?.Value.ToString(), out int ftpPort) ? ftpPort : 0,
+                        Url = unit.Parameters.FirstOrDefault(p => p.Key == ConstantsParameter.ParamFtpAddress && p.Value != null)?.Value.ToString() ?? string.Empty,
+                        Username = unit.Parameters.FirstOrDefault(p => p.Key == ConstantsParameter.ParamFtpUsername && p.Value != null)?.Value.ToString() ?? string.Empty,
+                        Password = unit.Parameters.FirstOrDefault(p => p.Key == ConstantsParameter.ParamFtpPassword && p.Value != null)?.Value.ToString() ?? string.Empty,
+                        Port = int.TryParse(unit.Parameters.FirstOrDefault(p => p.Key == ConstantsParameter.ParamFtpPort && p.Value != null)?.Value.ToString(), out int ftpPort) ? ftpPort : 0,
                     };
                     // The host comes from the IP_ADDRESS parameter and the port from SNMP. The
                     // version is always Two, whatever the unit's parameters say.
                     var snmpConfig = new SnmpClientConfiguration()
                     {
-                        Host = unit.Parameters.FirstOrDefault(p => p.Key == "IP_ADDRESS" && p.Value != null)?.Value.ToString() ?? string.Empty,
-                        Port = int.TryParse(unit.Parameters.FirstOrDefault(p => p.Key == "SNMP" && p.Value != null)?.Value.ToString(), out int snmpPort) ? snmpPort : 0,
-                        Community = unit.Parameters.FirstOrDefault(p => p.Key == "SNMP_COMMUNITY" && p.Value != null)?.Value.ToString() ?? string.Empty,
+                        Host = unit.Parameters.FirstOrDefault(p => p.Key == ConstantsParameter.ParamDmnAddress && p.Value != null)?.Value.ToString() ?? string.Empty,
+                        Port = int.TryParse(unit.Parameters.FirstOrDefault(p => p.Key == ConstantsParameter.ParamDmnPort && p.Value != null)?.Value.ToString(), out int snmpPort) ? snmpPort : 0,
+                        Community = unit.Parameters.FirstOrDefault(p => p.Key == ConstantsParameter.ParamDmnCommunity && p.Value != null)?.Value.ToString() ?? string.Empty,
                         Version = SnmpVersion.Two
                     };
 
@@ -284,7 +284,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.WorkerCache
                     // Keys are unit Ids parsed back from the string keys. A detector is kept only
                     // if its "detectionunitid" parameter parses to a loaded unit's Id. Detectors
                     // pointing at unknown units are dropped.
-                    Dictionary<int, Asset[]> res = DetectionUnits.ToDictionary(du => int.Parse(du.Key), du => detectors.Where(td => td.Parameters.Any(param => param.Key.ToLower() == "detectionunitid" && param.Value != null && int.TryParse(param.Value.ToString(), out int duid) && duid == int.Parse(du.Key))).ToArray());
+                    Dictionary<int, Asset[]> res = DetectionUnits.ToDictionary(du => int.Parse(du.Key), du => detectors.Where(td => td.Parameters.Any(param => param.Key.ToLower() == ConstantsParameter.ParamDU && param.Value != null && int.TryParse(param.Value.ToString(), out int duid) && duid == int.Parse(du.Key))).ToArray());
 
                     // The total counts a detector once for each unit it is grouped under.
                     int total = res.SelectMany(p => p.Value).Count();
