@@ -46,7 +46,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         private Dictionary<string, IFtpClientConfiguration> FTPConnectionValues;
         private readonly ITimer timerGetConnectionValues;
         private readonly object locker = new object();
-        private readonly object locker2 = new object();
+        private readonly object downloadedPathLocker = new object();
         #endregion
         private readonly IMeasurementDbRepository measurementDbRepository;
         // The download timers add and read entries in parallel, so the list is a concurrent queue.
@@ -560,7 +560,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                 #endregion
                 foreach (var item in localConfigurationForThisIndex)
                 {
-                    lock (locker2)
+                    lock (downloadedPathLocker)
                     {
                         if (!detectionUnitToDownloadedPath.ContainsKey(item.Key))
                         {
@@ -712,11 +712,11 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         }
 
         /// <summary>
-        /// Reads the list under locker2, since other timers add units to the dictionary under it.
+        /// Reads the list under downloadedPathLocker, since other timers add units to the dictionary under it.
         /// </summary>
         private bool CheckIfAlreadyDownloaded(string duUid, string filePath)
         {
-            lock (locker2)
+            lock (downloadedPathLocker)
             {
                 if (detectionUnitToDownloadedPath[duUid].Any(x => x == filePath))
                 {
@@ -733,7 +733,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         /// </summary>
         private void SetFileAsDownloaded(string duUid, string filePath)
         {
-            lock (locker2)
+            lock (downloadedPathLocker)
             {
 
                 detectionUnitToDownloadedPath[duUid].AddFirst(filePath);
@@ -988,7 +988,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
         /// written in the same minute replaces the earlier one. Errors are logged and not passed
         /// on.
         /// </summary>
-        private void LogFileContent(string duGuid, byte[] fileCotnent, IFileUtility fileUtility)
+        private void LogFileContent(string duGuid, byte[] fileContent, IFileUtility fileUtility)
         {
             try
             {
@@ -998,7 +998,7 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Tasks
                     {
                         Directory.CreateDirectory("LogData/" + duGuid);
                     }
-                    var decodedBER = fileUtility.GetDecodedBERFileAsString(fileCotnent);
+                    var decodedBER = fileUtility.GetDecodedBERFileAsString(fileContent);
                     File.WriteAllText($"LogData/{duGuid}/{DateTime.Now:yyyyMMdd-HHmm}.txt", decodedBER);
                 }
             }

@@ -127,21 +127,21 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.Abstractions.Data
         /// <returns></returns>
         public async Task<IEnumerable<TEntity>> GetAll()
         {
-            IEnumerable<TEntity> entity;
+            IEnumerable<TEntity> entities;
              await semaphoreSlim.WaitAsync();
              try
              {
                  // The set is copied into a list while the semaphore is held, so the query runs
                  // fully before the release and the caller gets a snapshot instead of a live
                  // query.
-                 entity = new List<TEntity>(context.Set<TEntity>());
+                 entities = new List<TEntity>(context.Set<TEntity>());
              }
              finally
              {
                  semaphoreSlim.Release();
              }
 
-            return entity;
+            return entities;
         }
      
 
