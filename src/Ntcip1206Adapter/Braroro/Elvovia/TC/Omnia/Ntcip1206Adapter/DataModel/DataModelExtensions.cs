@@ -36,9 +36,9 @@ namespace Braroro.Elvovia.TC.Omnia.Ntcip1206Adapter.DataModel
         /// Marks every timestamp as UTC without shifting it, for values read back from storage that
         /// lost their kind.
         /// </summary>
-        public static MeasurementDto[] SetUtcKind(this MeasurementDto[] feedbacks)
+        public static MeasurementDto[] SetUtcKind(this MeasurementDto[] measures)
         {
-            return feedbacks.ForEachItem(a =>
+            return measures.ForEachItem(a =>
             {
                 a.Created = DateTime.SpecifyKind(a.Created, DateTimeKind.Utc);
                 a.StartTime = DateTime.SpecifyKind(a.StartTime, DateTimeKind.Utc);
